@@ -10,6 +10,10 @@ namespace Weldefen.CoolendarPublicApi.DataContracts
     public enum PublicCalendarSearchTargets : uint
     {
         /// <summary>
+        /// 없음
+        /// </summary>
+        None = 0,
+        /// <summary>
         /// 이름
         /// </summary>
         Name = 1,

@@ -37,7 +37,7 @@ namespace Weldefen.CoolendarPublicApi.DataContracts
 			// is exactly one day later.
 			StartDate = DateTimeOffset.Now;
 			EndDate = StartDate.AddDays(1);
-			IntervalType = RepeatIntervalType.Everyday;
+			IntervalType = RepeatIntervalType.Day;
 			IntervalSubtype = null;
 			IntervalDayOfWeeks = null;
 			Interval = 10;
