@@ -41,7 +41,7 @@ namespace Weldefen.Coolendar2
 
 		private static CoreClient CreateCoreClient()
 		{
-			return new CoreClient(new BasicHttpBinding(), new EndpointAddress("http://log-service.example/app/Core.svc"));
+			return new CoreClient(new BasicHttpBinding(), new EndpointAddress(Environment.GetEnvironmentVariable("COOLENDAR2_LOG_ADDRESS") ?? "http://log-service.example/app/Core.svc"));
 		}
 
 		public void SendStartDateTimeAsync()

@@ -27,10 +27,7 @@ using WinForms = System.Windows.Forms;
 using Drawing = System.Drawing;
 using ErrorEventArgs = Weldefen.Coolendar2Api.Client.ErrorEventArgs;
 
-using Weldefen.Collections.Generic;
 using WeakEvents;
-using Weldefen.System.ServiceModel.WcfProxies;
-using Weldefen.ServiceModel;
 using Weldefen.Coolendar2Api;
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.DataContracts;
@@ -38,7 +35,6 @@ using Weldefen.CoolendarNoticeApi.DataContracts;
 using Weldefen.Coolendar2.WcfProxies;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2.Windows;
-using Weldefen.Coolendar2.Wpf;
 
 namespace Weldefen.Coolendar2
 {
@@ -137,7 +133,7 @@ namespace Weldefen.Coolendar2
                 if (firstProcess == null) return true;
                 // Activation of the other process is best effort: any failure is swallowed and
                 // this process still exits, so a user may see no window at all.
-                try { firstProcess.ActivateAsync(Coolendar2Controller.ActivationTarget.Default); }
+                try { firstProcess.ActivateAsync(WcfProxies.Coolendar2Controller.ActivationTarget.Default); }
                 catch { /* ignored */ }
             }
             // False is returned whether or not activation succeeded, because another instance is
@@ -486,6 +482,22 @@ namespace Weldefen.Coolendar2
 
         #endregion
 
+        #region BalloonTip
+
+        /// <summary>
+        /// Queued on the application's thread, which owns the tray icon and its balloons.
+        /// </summary>
+        public static void RequestDownloadBalloonTip(string filePath)
+        {
+            Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (NotifyIconManager != null)
+                    NotifyIconManager.BalloonTipManager.RequestDownloadBalloonTip(filePath);
+            }), DispatcherPriority.Loaded);
+        }
+
+        #endregion
+
         #region Ticker
 
         public static int NoticeCount
@@ -550,8 +562,8 @@ namespace Weldefen.Coolendar2
         private static void RaiseActionIconChangedIfNeeded(StateChangedEventArgs e)
         {
             if (e.StateType != StateType.BackgroundActionState &&
-                e.StateType != StateType.SignInState &&
-                e.StateType != StateType.ConnectionState &&
+                e.StateType != StateType.Identity &&
+                e.StateType != StateType.Connection &&
                 e.StateType != StateType.ActionState)
             {
                 return;
@@ -806,7 +818,7 @@ namespace Weldefen.Coolendar2
 
         /// <summary>
         /// A null userId means passwordOrTicket is a ticket; otherwise it is a password. A null
-        /// isSecure is passed on to CanonicalAddress.Resolve to decide. Any current session is
+        /// isSecure is passed on to CanonicalAddressResolveMethod.Resolve to decide. Any current session is
         /// signed out first, and a failed or cancelled sign-out ends with the callback reporting
         /// that error, without attempting sign-in.
         /// </summary>
@@ -850,8 +862,8 @@ namespace Weldefen.Coolendar2
                 if (callback != null) callback(e);
             };
 
-            var resolvedAddresses = CanonicalAddress.Resolve(
-                address, KnownWcfServiceHost.Coolendar, isSecure
+            var resolvedAddresses = CanonicalAddressResolveMethod.Resolve(
+                address, KnownWcfServiceHost.Core, isSecure
             );
 
             if (Engine.GetIdentity() != null)

@@ -30,7 +30,7 @@ namespace Weldefen.Coolendar2
 			this.taskbarIcon.TrayBalloonTipClicked += this.TaskbarIcon_TrayBalloonTipClicked;
 
 			this.requests = new List<BalloonTipRequest>();
-			this.latestAppliedRequests = Collections.EmptyArray<BalloonTipRequest>.Value;
+			this.latestAppliedRequests = EmptyArray<BalloonTipRequest>.Value;
 
 			// 시간을 주어 너무 빠르게 두건 이상의 벌룬팁이 뜨는 현상을 줄입니다.
 			this.showBalloonTipDelayedAction = new DelayedAction(() =>
@@ -39,7 +39,7 @@ namespace Weldefen.Coolendar2
 				// batch so a later click does nothing.
 				if (!this.requests.Any())
 				{
-					this.latestAppliedRequests = Collections.EmptyArray<BalloonTipRequest>.Value;
+					this.latestAppliedRequests = EmptyArray<BalloonTipRequest>.Value;
 					return;
 				}
 

@@ -42,7 +42,7 @@ namespace Weldefen.Coolendar2
 
                 try
                 {
-                    WcfProxies.Coolendar2Update.CoreClient client = new WcfProxies.Coolendar2Update.CoreClient(new System.ServiceModel.BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 }, new System.ServiceModel.EndpointAddress("http://update-service.example/coolendar2/core.svc"));
+                    WcfProxies.Coolendar2Update.CoreClient client = new WcfProxies.Coolendar2Update.CoreClient(new System.ServiceModel.BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 }, new System.ServiceModel.EndpointAddress(Environment.GetEnvironmentVariable("COOLENDAR2_UPDATE_ADDRESS") ?? "http://update-service.example/coolendar2/core.svc"));
                     var data = client.GetWinClientInfo2(System.Threading.Thread.CurrentThread.CurrentUICulture.ToString(), Environment.Is64BitOperatingSystem ? WcfProxies.Coolendar2Update.Platform.Win64 : WcfProxies.Coolendar2Update.Platform.Win32, this.isActive);
                     client.Close();
 

@@ -208,7 +208,7 @@ namespace Weldefen.Coolendar2
             // shutdown.
             try
             {
-                string normalizedUri = CanonicalAddress.NormalizeValue(identity.ServiceUri.OriginalString);
+                string normalizedUri = CanonicalAddressResolveMethod.NormalizeValue(identity.ServiceUri.OriginalString);
                 var windowPersistenceConfig = WindowPersistenceConfig.Load(normalizedUri, identity.Key, identity.Id);
                 new WindowPersistenceConfig(windowPersistenceConfig) { LatestClosedWindowPersistences = latestClosedPersistences, WindowPersistences = persistences }.Save();
             }
@@ -225,7 +225,7 @@ namespace Weldefen.Coolendar2
         /// </summary>
         private void LoadWindowPersistence(Identity identity, bool displayWindow)
         {
-            string normalizedUri = CanonicalAddress.NormalizeValue(identity.ServiceUri.OriginalString);
+            string normalizedUri = CanonicalAddressResolveMethod.NormalizeValue(identity.ServiceUri.OriginalString);
             WindowPersistenceConfig persistenceConfig = WindowPersistenceConfig.Load(normalizedUri, identity.Key, identity.Id);
             lock (this.latestClosedWindowPersistences)
             {
@@ -1145,7 +1145,7 @@ namespace Weldefen.Coolendar2
             this.InvalidateRequerySuggestedAsync();
 
             // For auto sign in after session starting successfully
-            if (e.StateType == StateType.HasSession)
+            if (e.StateType == StateType.Identity)
             {
                 if (e.Tag is SignedInTag)
                 {

@@ -8,10 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using DataContracts = Weldefen.Coolendar2Api.DataContracts;
 
 namespace Weldefen.Coolendar2.Behaviors
 {
+    using DataContracts = Weldefen.Coolendar2Api.DataContracts;
+
     /// <summary>
     /// Attached-property service that gives a target element a hover popup listing its attachments.
     /// Setting TargetType, TargetKey or TargetSyncStateChecker creates one Helper per element, and

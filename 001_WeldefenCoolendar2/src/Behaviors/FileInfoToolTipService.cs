@@ -282,7 +282,7 @@ namespace Weldefen.Coolendar2.Behaviors
         {
             switch (tagType)
             {
-                case TagType.FileUploadStateChanged:
+                case TagType.Uploaded:
                 case TagType.FileLinkAdded:
                 case TagType.FileLinkDeleted:
                 case TagType.FileLinkDeletedByFileInfoKey:
@@ -312,7 +312,7 @@ namespace Weldefen.Coolendar2.Behaviors
                 {
                     // Upload state and link add or delete tags carry a file info key, so they are
                     // matched directly against the element's key.
-                    case TagType.FileUploadStateChanged:
+                    case TagType.Uploaded:
                         if (((UploadedTag)tag).FileInfoKey == fileInfoKey)
                             sender.InvalidateToolTip();
 

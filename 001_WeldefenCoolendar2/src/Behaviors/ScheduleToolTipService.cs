@@ -6,6 +6,7 @@ using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.Client.Tags;
 using Weldefen.Coolendar2Api.DataContracts;
 using Weldefen.Coolendar2.Properties;
+using Weldefen.Coolendar2.SourceLibrary;
 
 namespace Weldefen.Coolendar2.Behaviors
 {

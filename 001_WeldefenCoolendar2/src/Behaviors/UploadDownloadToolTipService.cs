@@ -4,7 +4,7 @@ using Weldefen.Coolendar2Api;
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.Client.Tags;
 using Weldefen.Coolendar2Api.DataContracts;
-using Weldefen.Coolendar2CommonApi;
+using Weldefen.Coolendar2.SourceLibrary;
 using Weldefen.Coolendar2.Properties;
 using System.Linq;
 using System.Windows;

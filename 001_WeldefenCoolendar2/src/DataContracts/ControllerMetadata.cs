@@ -6,7 +6,6 @@ using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2Api;
 using Weldefen.CoolendarCommonApi;
 using Weldefen.CoolendarCommonApi.DataContracts;
-using Weldefen.CoolendarCommonApi.Interfaces;
 
 namespace Weldefen.Coolendar2.DataContracts
 {

@@ -281,37 +281,37 @@ namespace Weldefen.Coolendar2.ViewModels
 
         #region Overrides
         /// <summary>
-        /// Only these state types change the tooltip: OnlineState refreshes the identity, None the
+        /// Only these state types change the tooltip: Identity refreshes the identity, Connection the
         /// connection, and the three others the action text with the given tag.
         /// </summary>
         protected override void Update(StateType stateType, TagType tagType, object tag)
         {
             base.Update(stateType, tagType, tag);
 
-            if (stateType == StateType.OnlineState
-                || stateType == StateType.IdleState
-                || stateType == StateType.ConnectingState
-                || stateType == StateType.NoticingState
-                || stateType == StateType.None)
+            if (stateType == StateType.Identity
+                || stateType == StateType.ActionState
+                || stateType == StateType.ConnectionRecovery
+                || stateType == StateType.BackgroundActionState
+                || stateType == StateType.Connection)
             {
                 // The properties are written through the dispatcher at Loaded priority, as in
                 // ReceiveWeakEvent.
                 this.BeginInvoke(new Action(() =>
                 {
-                    if (stateType == StateType.OnlineState)
+                    if (stateType == StateType.Identity)
                     {
                         this.ApplyChangedIdentity();
                     }
 
-                    if (stateType == StateType.None)
+                    if (stateType == StateType.Connection)
                     {
                         this.ApplyChangedConnection();
                     }
 
                     if (
-                        stateType == StateType.IdleState
-                        || stateType == StateType.ConnectingState
-                        || stateType == StateType.NoticingState)
+                        stateType == StateType.ActionState
+                        || stateType == StateType.ConnectionRecovery
+                        || stateType == StateType.BackgroundActionState)
                     {
                         this.ApplyChangedInfomationForActionString(tag);
                     }

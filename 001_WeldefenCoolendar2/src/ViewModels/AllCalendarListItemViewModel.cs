@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Weldefen.Coolendar2.SourceLibrary;
 using Weldefen.Coolendar2Api.DataContracts;
-using Weldefen.CoolendarCommonApi.Client;
 
 namespace Weldefen.Coolendar2.ViewModels
 {

@@ -606,7 +606,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// <summary>
         /// Gets the default color of the public schedule.
         /// </summary>
-        public Color DefaultColor { get { return Dialogs.PredefinedColors.DefaultPublicScheduleColor; } }
+        public Color DefaultColor { get { return PredefinedColors.DefaultPublicScheduleColor; } }
 
         Color? color;
         public Color? Color

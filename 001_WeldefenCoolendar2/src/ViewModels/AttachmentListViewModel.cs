@@ -13,8 +13,6 @@ using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.Client.Tags;
 using Weldefen.Coolendar2Api.DataContracts;
 using Weldefen.Coolendar2.SourceLibrary;
-using Weldefen.Coolendar2.SourceLibrary.Controls;
-using Weldefen.Coolendar2.SourceLibrary.Threading;
 using Weldefen.CoolendarCommonApi.Collections;
 using Weldefen.CoolendarCommonApi.DataContracts;
 using FileInfo = Weldefen.Coolendar2Api.DataContracts.FileInfo;

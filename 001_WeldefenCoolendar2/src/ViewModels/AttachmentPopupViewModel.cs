@@ -4,6 +4,7 @@ using System.Windows.Threading;
 using Weldefen.Coolendar2Api.Client;
 using System.ComponentModel;
 using Weldefen.Coolendar2.Properties;
+using Weldefen.Coolendar2.SourceLibrary;
 
 namespace Weldefen.Coolendar2.ViewModels
 {

@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using Weldefen.Coolendar2Api;
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.DataContracts;
-using Weldefen.Coolendar2.ModelViews;
 using Weldefen.Coolendar2.SourceLibrary;
 using System.Windows.Input;
 using System.Windows.Media;

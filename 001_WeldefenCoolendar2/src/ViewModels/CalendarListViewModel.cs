@@ -13,6 +13,7 @@ using Weldefen.Coolendar2.SourceLibrary;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2Api;
 using Weldefen.Coolendar2Api.Client;
+using Weldefen.Coolendar2Api.Client.Tags;
 using Weldefen.Coolendar2Api.DataContracts;
 using Weldefen.CoolendarCommonApi;
 using Weldefen.CoolendarCommonApi.Collections;
@@ -1238,16 +1239,19 @@ namespace Weldefen.Coolendar2.ViewModels
 
             // Only these kinds of notification are queued to the dispatcher; everything else is
             // handled by the base class alone.
-            if (stateType == StateType.InvalidateConnectionComponent ||
-                tagType == TagType.Calendar ||
-                tagType == TagType.CalendarUserSetting ||
-                tagType == TagType.FileLink ||
-                tagType == TagType.FileLinksDeletedByTarget ||
-                tagType == TagType.FileLinkedByFileInfo)
+            if (stateType == StateType.Connection ||
+                tagType == TagType.CalendarChanged ||
+                tagType == TagType.CalendarDeleted ||
+                tagType == TagType.CalendarUserSettingChanged ||
+                tagType == TagType.FileLinkAdded ||
+                tagType == TagType.FileLinkChanged ||
+                tagType == TagType.FileLinkDeleted ||
+                tagType == TagType.FileLinkDeletedByTarget ||
+                tagType == TagType.FileLinkDeletedByFileInfoKey)
             {
                 BeginInvoke(new Action(() =>
                 {
-                    if (stateType == StateType.InvalidateConnectionComponent)
+                    if (stateType == StateType.Connection)
                     {
                         // After a connection change, only the keys currently listed are reloaded
                         // with forceRefresh, so calendars that were not shown are not added here.
@@ -1282,49 +1286,45 @@ namespace Weldefen.Coolendar2.ViewModels
                     {
                         switch (tagType)
                         {
-                            case TagType.Calendar:
-                                var calendar = (Calendar)tag;
+                            case TagType.CalendarChanged:
+                                var calendar = ((CalendarChangedTag)tag).Target;
                                 ApplyAddedOrChangedCalendarAsync(calendar);
                                 break;
 
                             case TagType.CalendarDeleted:
-                                var calendarKey = (int)tag;
+                                var calendarKey = ((CalendarDeletedTag)tag).Key;
                                 ApplyDeletedCalendar(calendarKey);
                                 break;
 
-                            case TagType.CalendarUserSetting:
-                                var userSetting = (CalendarUserSetting)tag;
+                            case TagType.CalendarUserSettingChanged:
+                                var userSetting = ((CalendarUserSettingChangedTag)tag).Target;
                                 ApplyChangedCalendarUserSettingAsync(userSetting);
                                 break;
 
-                            case TagType.FileLink:
-                                var fileLink = (FileLink)tag;
-                                ApplyAddedOrChangedFileLink(fileLink, false);
+                            case TagType.FileLinkAdded:
+                                var fileLinkAddedTag = (FileLinkAddedTag)tag;
+                                ApplyAddedOrChangedFileLink(fileLinkAddedTag.Target, fileLinkAddedTag.IsSync);
                                 break;
 
-                            case TagType.FileLinksSynchronized:
+                            case TagType.FileLinkChanged:
                                 // Synchronised links go through the same path as ordinary ones,
                                 // only flagged as caused by sync.
-                                ApplyAddedOrChangedFileLink((FileLink)tag, true);
+                                var fileLinkChangedTag = (FileLinkChangedTag)tag;
+                                ApplyAddedOrChangedFileLink(fileLinkChangedTag.Target, fileLinkChangedTag.IsSync);
                                 break;
 
                             case TagType.FileLinkDeleted:
-                                var fileLinkKey = (FileLinkKey)tag;
-                                ApplyDeletedFileLink(fileLinkKey, false);
+                                var fileLinkDeletedTag = (FileLinkDeletedTag)tag;
+                                ApplyDeletedFileLink(fileLinkDeletedTag.Key, fileLinkDeletedTag.IsSync);
                                 break;
 
-                            case TagType.FileLinksDeletedByTarget:
-                                var fileLinkTarget = (FileLinkTarget)tag;
+                            case TagType.FileLinkDeletedByTarget:
+                                var fileLinkTarget = ((FileLinkDeletedByTargetTag)tag).Target;
                                 ApplyDeletedFileLinkByTarget(fileLinkTarget);
                                 break;
 
-                            case TagType.FileLinkedByFileInfo:
-                                var fileLinkByFileInfo = (FileLink)tag;
-                                ApplyAddedOrChangedFileLink(fileLinkByFileInfo, false);
-                                break;
-
-                            case TagType.FileLinksDeletedByFileInfo:
-                                var fileInfoKey = (int)tag;
+                            case TagType.FileLinkDeletedByFileInfoKey:
+                                var fileInfoKey = ((FileLinkDeletedByFileInfoKeyTag)tag).FileInfoKey;
                                 ApplyDeletedFileLinkByFileInfoKey(fileInfoKey);
                                 break;
                         }

@@ -10,7 +10,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using Weldefen.Coolendar2.SourceLibrary.Serialization;
 
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.Client.Tags;
@@ -470,10 +469,10 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             base.Update(stateType, tagType, tag);
 
-            // Only default color changes and calendar-connected state notices get past this point;
+            // Only default color changes and tagged changes get past this point;
             // every other notice is ignored here.
-            if (tagType != TagType.DefaultColorConfig && 
-                stateType != StateType.CalendarConnected)
+            if (tagType != TagType.DefaultColorConfigChanged && 
+                stateType != StateType.Tagged)
             {
                 return;
             }
@@ -486,7 +485,7 @@ namespace Weldefen.Coolendar2.ViewModels
                     if (!IsNormal && !IsEmpty)
                         return;
 
-                    if (tagType == TagType.DefaultColorConfig)
+                    if (tagType == TagType.DefaultColorConfigChanged)
                     {
                         ApplyChangedDefaultColorConfig();
                     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Weldefen.Coolendar2.SourceLibrary;
-using Weldefen.Coolendar2ClientApi;
 using Weldefen.Coolendar2Api.DataContracts;
 
 namespace Weldefen.Coolendar2.ViewModels {

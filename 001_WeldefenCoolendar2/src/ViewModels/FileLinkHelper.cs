@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Weldefen.Coolendar2.ClientApi;
 using System.Linq;
 using Weldefen.Coolendar2Api.DataContracts;
 using System.Threading;

@@ -752,9 +752,9 @@ namespace Weldefen.Coolendar2.ViewModels
             // A null path means the user cancelled the save dialog.
             var filePath = UIHelper.AskFilePathToSave(target.Name);
             if (filePath == null) return;
-            App.EnqueueUploadDownloadAsync(new UploadDownloadRequest(false,
+            App.EnqueueUploadDownloadAsync(new[] { new UploadDownloadRequest(false,
                 target.FileInfo.Key, target.FileInfo.Size, filePath,
-                isAutoRun: false));
+                isAutoRun: false) });
         }
 
         /// <summary>

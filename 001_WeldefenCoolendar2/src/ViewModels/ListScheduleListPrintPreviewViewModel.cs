@@ -13,7 +13,6 @@ using Weldefen.Coolendar2.Properties;
 using Weldefen.Coolendar2.SourceLibrary;
 using Weldefen.Coolendar2.Views;
 using Weldefen.Coolendar2Api.Client;
-using Weldefen.Coolendar2Api.Client.Resources;
 using Weldefen.Coolendar2Api.DataContracts;
 using Weldefen.CoolendarCommonApi.DataContracts;
 

@@ -3,6 +3,7 @@ namespace Weldefen.Coolendar2.ViewModels
     using Weldefen.Coolendar2.Properties;
     using Weldefen.Coolendar2.SourceLibrary;
     using Weldefen.Coolendar2Api.Client;
+    using Weldefen.Coolendar2Api.Client.Tags;
     using Weldefen.Coolendar2Api.DataContracts;
     using Weldefen.CoolendarCommonApi.Collections;
     using Weldefen.CoolendarCommonApi.DataContracts;
@@ -3300,12 +3301,9 @@ namespace Weldefen.Coolendar2.ViewModels
         protected override void Update(StateType stateType, TagType tagType, object tag)
         {
             base.Update(stateType, tagType, tag);
-            if (stateType != StateType.Calendar &&
-                stateType != StateType.DefaultColorConfigs &&
-                stateType != StateType.PublicSchedule &&
-                stateType != StateType.Engine &&
+            if (stateType != StateType.Tagged &&
                 stateType != StateType.Identity &&
-                tagType != TagType.OthersDefaultColorConfigChanged &&
+                tagType != TagType.DefaultColorConfigChanged &&
                 tagType != TagType.FileLinkAdded &&
                 tagType != TagType.FileLinkChanged &&
                 tagType != TagType.FileLinkDeleted &&
@@ -3399,7 +3397,7 @@ namespace Weldefen.Coolendar2.ViewModels
                 {
                     this.ApplyChangedIdentity();
                 }
-                else if (tagType == TagType.OthersDefaultColorConfigChanged)
+                else if (tagType == TagType.DefaultColorConfigChanged)
                 {
                     DefaultColorConfigChangedTag defaultColorConfigChangedTag = (DefaultColorConfigChangedTag)tag;
                     this.ApplyChangedDefaultColorConfig(defaultColorConfigChangedTag.Target);

@@ -105,11 +105,11 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             get
             {
-                return ContentType == NoticeContentType.PlainText;
+                return ContentType == NoticeContentType.Text;
             }
             private set
             {
-                ContentType = value ? NoticeContentType.PlainText : ContentType;
+                ContentType = value ? NoticeContentType.Text : ContentType;
             }
         }
 
@@ -185,7 +185,7 @@ namespace Weldefen.Coolendar2.ViewModels
                     Content = Notice.GetActualHtmlContent(notice.Content, notice.Target, CoolendarCommonApi.Environment.GetIdentifier(), notice.Key);
                     break;
 
-                case NoticeContentType.PlainText:
+                case NoticeContentType.Text:
                     Content = notice.Content;
                     break;
 

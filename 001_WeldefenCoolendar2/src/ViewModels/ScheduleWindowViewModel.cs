@@ -687,7 +687,7 @@ namespace Weldefen.Coolendar2.ViewModels {
             if (!CanOpenScheduleEditorWindow())
                 return;
 
-            App.OpenScheduleEditorWindowAsync(/* userName */ null, null);
+            App.OpenScheduleEditorWindowAsync(/* userName */ (String)null, null);
         }
 
         /// <summary>

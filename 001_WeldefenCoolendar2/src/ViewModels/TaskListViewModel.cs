@@ -1281,10 +1281,10 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             base.Update(stateType, tagType, tag);
 
-            // Only the listed tags, or any tag arriving with StateType.ClientUserData, go on to
+            // Only the listed tags, or any tag arriving with StateType.Tagged, go on to
             // the dispatch below. The task tags (added, changed, deleted) are not in the list, so
-            // they are handled only when the state type is ClientUserData.
-            if (stateType != StateType.ClientUserData && tagType != TagType.DefaultColorConfigChanged
+            // they are handled only when the state type is Tagged.
+            if (stateType != StateType.Tagged && tagType != TagType.DefaultColorConfigChanged
                 && tagType != TagType.FileLinkAdded && tagType != TagType.FileLinkChanged && tagType != TagType.FileLinkDeleted && tagType != TagType.FileLinkDeletedByFileInfoKey
                 && tagType != TagType.FileLinkDeletedByTarget)
             {

@@ -3,7 +3,6 @@ using System.ServiceModel;
 using System.Windows;
 using System.Windows.Threading;
 using Weldefen.Coolendar2Api.Client;
-using Coolendar2PublicDataContracts;
 
 namespace Weldefen.Coolendar2.ViewModels
 {

@@ -1,8 +1,6 @@
 using Weldefen.Coolendar2;
-using Weldefen.Coolendar2.Runtime;
 using Weldefen.Coolendar2.Windows;
 using Weldefen.Coolendar2Api.Client;
-using Weldefen.Coolendar2DataContracts;
 using System;
 using System.Windows;
 namespace Weldefen.Coolendar2.ViewModels

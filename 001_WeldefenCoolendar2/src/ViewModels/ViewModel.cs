@@ -65,6 +65,17 @@ namespace Weldefen.Coolendar2.ViewModels
             return true;
         }
 
+        /// <summary>
+        /// The same, naming the property by an expression such as () => this.Name.
+        /// </summary>
+        protected bool SetProperty<T>(ref T target, T value, System.Linq.Expressions.Expression<Func<T>> propertyExpression)
+        {
+            var member = propertyExpression.Body as System.Linq.Expressions.MemberExpression;
+            if (member == null)
+                throw new ArgumentException("The expression must name a property.", "propertyExpression");
+            return SetProperty(ref target, value, member.Member.Name);
+        }
+
         [Conditional("DEBUG"), DebuggerStepThrough]
         public void VerifyPropertyName(string propertyName)
         {

@@ -1,4 +1,5 @@
 using Weldefen.CoolendarCommonApi;
+using Collections = Weldefen.CoolendarCommonApi.Collections;
 using Weldefen.CoolendarCommonApi.DataContracts;
 using System;
 using System.Collections.Generic;

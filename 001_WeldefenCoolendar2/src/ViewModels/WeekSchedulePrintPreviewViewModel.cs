@@ -319,7 +319,7 @@ namespace Weldefen.Coolendar2.ViewModels
                             viewPeriod.EndDate.Value,
                             topic,
                             users: loadDataResult.Result.Users,
-                            filterViewModel: WeekSchedulePrintViewModel.SchedulableItemFilterViewModel);
+                            schedulableItemFilterViewModel: WeekSchedulePrintViewModel.SchedulableItemFilterViewModel);
                     }
 
                     // Add Tasks to WeekSchedule

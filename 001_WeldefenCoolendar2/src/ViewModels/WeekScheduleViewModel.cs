@@ -1933,13 +1933,10 @@ namespace Weldefen.Coolendar2.ViewModels
         protected override void Update(StateType stateType, TagType tagType, object tag)
         {
             base.Update(stateType, tagType, tag);
-            // Only item, user-setting and identity states, and the listed colour and file-link
+            // Only tagged changes and identity states, and the listed colour and file-link
             // tags, get through. Everything else has nothing to update in this view.
-            if (stateType != StateType.ItemAdded
-                && stateType != StateType.ItemChanged
-                && stateType != StateType.ItemDeleted
-                && stateType != StateType.UserSettingChanged
-                && stateType != StateType.IdentityChanged
+            if (stateType != StateType.Tagged
+                && stateType != StateType.Identity
                 && tagType != TagType.DefaultColorConfigChanged
                 && tagType != TagType.FileLinkAdded
                 && tagType != TagType.FileLinkChanged
@@ -2038,7 +2035,7 @@ namespace Weldefen.Coolendar2.ViewModels
                     ApplyDeletedTask(taskDeletedTag.Key, taskDeletedTag.IsSync);
                     return;
                 }
-                if (stateType == StateType.IdentityChanged)
+                if (stateType == StateType.Identity)
                 {
                     ApplyChangedIdentity();
                     return;

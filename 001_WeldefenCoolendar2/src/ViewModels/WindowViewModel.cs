@@ -1,5 +1,4 @@
 using Weldefen.Coolendar2;
-using Weldefen.Coolendar2.Runtime;
 using Weldefen.Coolendar2.Windows;
 using Weldefen.Coolendar2Api.Client.Tags;
 using System;
@@ -15,6 +14,7 @@ namespace Weldefen.Coolendar2.ViewModels
         SecurityMode? securityMode = null;
         bool isAdmin = false;
         string connectionRecoveryInfo = null;
+        string windowTitle = null;
         /// <summary>
         /// 생성자
         /// </summary>
@@ -74,6 +74,14 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             get { return this.connectionRecoveryInfo; }
             private set { this.SetProperty(ref this.connectionRecoveryInfo, value, "ConnectionRecoveryInfo"); }
+        }
+        /// <summary>
+        /// 창 제목.
+        /// </summary>
+        public virtual string WindowTitle
+        {
+            get { return this.windowTitle; }
+            protected set { this.SetProperty(ref this.windowTitle, value, "WindowTitle"); }
         }
         /// <summary>
         /// 창 복제 명령을 구합니다.

@@ -4,7 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using FluidKit.Helpers.DragDrop;
 using Weldefen.Coolendar2.ViewModels;
-using Weldefen.Coolendar2.UIHelper;
+using Weldefen.Coolendar2.SourceLibrary;
+using static Weldefen.Coolendar2.UIHelper;
 using Weldefen.Coolendar2.DragContexts;
 using Weldefen.Coolendar2Api.DataContracts;
 

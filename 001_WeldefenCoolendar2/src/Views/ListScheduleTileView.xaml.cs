@@ -9,14 +9,9 @@ using FluidKit.Helpers.DragDrop;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2.DragContexts;
 using Weldefen.Coolendar2.Controls;
-using Weldefen.Coolendar2.Views.UIWrappers;
 using Weldefen.Coolendar2.Properties;
 using System.Windows.Threading;
-using Weldefen.Coolendar2.Framework;
 using Weldefen.Coolendar2.SourceLibrary;
-using Weldefen.CoolendarNoticeDataContracts.Data;
-using Weldefen.Coolendar2.Services;
-using Notification = Weldefen.Coolendar2.Views.UIWrappers.Notification;
 
 namespace Weldefen.Coolendar2.Views
 {

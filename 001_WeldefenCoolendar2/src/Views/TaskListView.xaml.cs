@@ -9,7 +9,6 @@ using Weldefen.Coolendar2.DragContexts;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2Api.DataContracts;
 using Weldefen.CoolendarCommonApi;
-using Weldefen.CoolendarCommonApi.Interfaces;
 
 namespace Weldefen.Coolendar2.Views
 {

@@ -9,13 +9,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using FluidKit.Controls;
 using FluidKit.Helpers.DragDrop;
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.DataContracts;
-using Weldefen.Coolendar2.AppLibrary;
 using Weldefen.Coolendar2.Controls;
-using Weldefen.Coolendar2.Controls.DragDrop;
 using Weldefen.Coolendar2.DataContracts;
 using Weldefen.Coolendar2.DragContexts;
 using Weldefen.Coolendar2.SourceLibrary;
@@ -548,13 +545,13 @@ namespace Weldefen.Coolendar2.Views
 			}
 		}
 
-		private class DropTargetAdvisor : UIHelper.DropTargetAdvisorBase
+		internal class DropTargetAdvisor : UIHelper.DropTargetAdvisorBase
 		{
 			private DateTime targetDate;
 			private Boolean targetIsAnniversary;
 
 #region Move
-			private static Boolean CanMoveItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
+			internal static Boolean CanMoveItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
 			{
 				if (dispatcher == null)
 				{
@@ -588,7 +585,7 @@ namespace Weldefen.Coolendar2.Views
 				}
 			}
 
-			private static Boolean MoveItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
+			internal static Boolean MoveItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
 			{
 				if (dispatcher == null)
 				{
@@ -847,7 +844,7 @@ namespace Weldefen.Coolendar2.Views
 #endregion Move
 
 #region Copy
-			private static Boolean CanCopyItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
+			internal static Boolean CanCopyItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
 			{
 				if (dispatcher == null)
 				{
@@ -876,7 +873,7 @@ namespace Weldefen.Coolendar2.Views
 				}
 			}
 
-			private static Boolean CopyItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
+			internal static Boolean CopyItem(System.Windows.Threading.Dispatcher dispatcher, DateTime targetDate, Boolean targetIsAnniversary, SchedulableItemDragContext dragContext)
 			{
 				if (dispatcher == null)
 				{

@@ -9,8 +9,6 @@ using Weldefen.Coolendar2Api;
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.CoolendarCommonApi;
 using Weldefen.CoolendarCommonApi.DataContracts;
-using Weldefen.CoolendarCommonApi.Interfaces;
-using Weldefen.Coolendar2.Gdi;
 using CommonCollections = Weldefen.CoolendarCommonApi.Collections;
 
 namespace Weldefen.Coolendar2.WcfServices

@@ -1,12 +1,6 @@
 using System.Windows;
-using Weldefen.Collections.Specialized;
-using Weldefen.ComponentModel;
-using Weldefen.Coolendar2.Models;
-using Weldefen.Coolendar2.Notifications;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2.Views;
-using Weldefen.Threading.Tasks;
-using Weldefen.Utilities;
 
 namespace Weldefen.Coolendar2.Windows
 {

@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using FluidKit.Helpers.DragDrop;
-using FluidKit.Controls;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2.SourceLibrary;
 using Weldefen.Coolendar2.Controls;

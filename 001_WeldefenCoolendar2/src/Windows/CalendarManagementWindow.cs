@@ -1,5 +1,4 @@
 using System.Windows;
-using Weldefen.Coolendar2.Utilities;
 
 namespace Weldefen.Coolendar2.Windows
 {

@@ -1,8 +1,5 @@
 using System.Windows;
-using Weldefen.ComponentModel;
 using Weldefen.Coolendar2.Controls;
-using Weldefen.Coolendar2.Notifications;
-using Weldefen.Coolendar2.Utilities;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2.Views;
 

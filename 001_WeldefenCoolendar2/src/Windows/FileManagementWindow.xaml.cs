@@ -2,13 +2,9 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using Weldefen.Coolendar2.SourceLibrary;
-using Weldefen.Coolendar2.ClientApi;
 using Weldefen.Coolendar2Api;
-using CoolUtility.CollectionEx;
 using System.Collections.Concurrent;
 using System.Printing;
-using CoolUtility;
-using Weldefen.Coolendar2.Api;
 using System.Windows.Markup;
 using System.Windows.Controls.Primitives;
 

@@ -1,12 +1,4 @@
 using System.Windows;
-using Weldefen.Coolendar2.Notifications;
-using Weldefen.Coolendar2.Api;
-using Weldefen.Coolendar2.Utilities;
-using Weldefen.Threading.Tasks;
-using Weldefen.Win32.Storage;
-using Weldefen.IO;
-using Weldefen.Win32;
-using Weldefen.ComponentModel;
 using Weldefen.Coolendar2.ViewModels;
 using Weldefen.Coolendar2.Views;
 

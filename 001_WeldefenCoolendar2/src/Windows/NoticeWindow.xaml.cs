@@ -101,7 +101,7 @@ namespace Weldefen.Coolendar2.Windows {
 
         /// <summary>
         /// Posted at ContextIdle so the browser is changed only after pending layout and input
-        /// work. A blank Url or Xaml content leaves the overlay in its previous state.
+        /// work. A blank Url or Html content leaves the overlay in its previous state.
         /// </summary>
         void AdjustWebBrowserContent() {
             var viewModel = this.DataContext as NoticeWindowViewModel;
@@ -119,7 +119,7 @@ namespace Weldefen.Coolendar2.Windows {
                             this.webBrowserOverlay.Visibility = Visibility.Visible;
                         }
                         break;
-                    case CoolendarNoticeApi.DataContracts.NoticeContentType.Xaml:
+                    case CoolendarNoticeApi.DataContracts.NoticeContentType.Html:
                         if( String.IsNullOrWhiteSpace( viewModel.Content ) == false ) {
                             this.webBrowserOverlay.WebBrowser.NavigateToString( viewModel.Content );
                             this.webBrowserOverlay.Visibility = Visibility.Visible;

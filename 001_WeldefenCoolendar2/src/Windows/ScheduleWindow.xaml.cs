@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Weldefen.Coolendar2.SourceLibrary;
 using Weldefen.Coolendar2.ViewModels;
-using Weldefen.Coolendar2.Windows.ScheduleWindowPages;
 
 namespace Weldefen.Coolendar2.Windows
 {

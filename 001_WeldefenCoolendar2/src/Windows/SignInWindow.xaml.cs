@@ -52,6 +52,12 @@ namespace Weldefen.Coolendar2.Windows
         /// </summary>
         private void SignInWindowViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            var changedViewModel = sender as SignInWindowViewModel;
+            if (e.PropertyName == "Password" && changedViewModel != null && this.passwordBox.Password != changedViewModel.Password)
+            {
+                this.passwordBox.Password = changedViewModel.Password;
+            }
+
             if (e.PropertyName != "IsInProgress")
             {
                 return;
@@ -80,6 +86,17 @@ namespace Weldefen.Coolendar2.Windows
                 var signInWindowViewModel = (SignInWindowViewModel)e.NewValue;
                 signInWindowViewModel.PropertyChanged -= this.SignInWindowViewModel_PropertyChanged;
                 signInWindowViewModel.PropertyChanged += this.SignInWindowViewModel_PropertyChanged;
+                // A PasswordBox cannot be bound, so its text is copied both ways here.
+                this.passwordBox.Password = signInWindowViewModel.Password;
+            }
+        }
+
+        private void passwordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var signInWindowViewModel = this.DataContext as SignInWindowViewModel;
+            if (signInWindowViewModel != null)
+            {
+                signInWindowViewModel.Password = this.passwordBox.Password;
             }
         }
 
@@ -92,7 +109,7 @@ namespace Weldefen.Coolendar2.Windows
             var signInWindowViewModel = this.DataContext as SignInWindowViewModel;
             if (signInWindowViewModel != null)
             {
-                this.addressTextBox.Text = CanonicalAddress.NormalizeValue(signInWindowViewModel.Address);
+                this.addressTextBox.Text = CanonicalAddressResolveMethod.NormalizeValue(signInWindowViewModel.Address);
             }
         }
     }
