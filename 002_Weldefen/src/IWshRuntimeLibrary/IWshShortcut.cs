@@ -12,6 +12,9 @@ namespace IWshRuntimeLibrary
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B"), TypeIdentifier]
     [DefaultMember("FullName")]
     [ComImport]
+    // Declared as a dispatch interface: calls go by the DispIds below, since this copy does not
+    // list the shell interface's other members in their vtable order.
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshShortcut
     {
         [DispId(1001)]

@@ -89,7 +89,7 @@ namespace Weldefen.Coolendar2.Installer.ViewModels {
             // Any nonzero exit code from the package counts as a failure and aborts the remaining
             // steps.
             if (exitCode != 0)
-                throw new InvalidOperationException (Resources.S_FailedToInstallCoolendar2Package);
+                throw new InvalidOperationException (string.Format (Resources.S_FailedToInstallCoolendar2Package, exitCode));
         }
 
         /// <exception cref="Exception">

@@ -47,11 +47,18 @@ namespace Weldefen.Coolendar2.Installer.ViewModels {
         private void SetProgressTextNWaitCancel (string progressText) {
             this.BeginInvoke (() => this.ProgressText = progressText);
             if (this.cancelRequestedEvent.WaitOne (1000)) {
-                if (UIHelper.AskYesNo (Resources.S_CancelInstallationQ) == MessageBoxResult.Yes)
+                if (this.IsCancelConfirmed ())
                     throw new CanceledByUserException ();
                 else
                     this.cancelRequestedEvent.Reset ();
             }
+        }
+
+        /// <summary>
+        /// Kept apart so that the message box types are loaded only once a cancel is requested.
+        /// </summary>
+        private bool IsCancelConfirmed () {
+            return UIHelper.AskYesNo (Resources.S_CancelInstallationQ) == MessageBoxResult.Yes;
         }
 
 
