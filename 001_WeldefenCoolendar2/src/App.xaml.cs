@@ -212,6 +212,9 @@ namespace Weldefen.Coolendar2
             AppDomain.CurrentDomain.UnhandledException += AppDomain_UnhandledException;
             InitializeActionIcon();
             Engine = new ClientEngine();
+            // The reminder timings are kept on this computer; none are handed over when reminders are off.
+            var remindConfig = RemindConfig.Load();
+            Engine.RemindTimings = remindConfig.IsRemindUsed ? remindConfig.RemindTimings : null;
             Engine.StateChanged += Engine_StateChanged;
             Engine.Error += Engine_Error;
             Engine.StartAsync();

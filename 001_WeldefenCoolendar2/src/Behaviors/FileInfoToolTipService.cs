@@ -5,7 +5,6 @@ using Weldefen.Coolendar2Api;
 using Weldefen.Coolendar2Api.Client;
 using Weldefen.Coolendar2Api.Client.Tags;
 using Weldefen.Coolendar2Api.DataContracts;
-using Weldefen.Coolendar2CommonApi;
 using Weldefen.Coolendar2.Properties;
 using System;
 using System.Linq;

@@ -1038,8 +1038,8 @@ namespace Weldefen.Coolendar2.ViewModels
                         CalendarViewModels.Add(item);
                     }
                     Standings = p.Result.Standings;
-                    // An empty result is shown as NoContent rather than Completed.
-                    ContentViewState = CalendarViewModels.Count > 0 ? ContentViewState.Completed : ContentViewState.NoContent;
+                    // An empty result is shown as Empty rather than Normal.
+                    ContentViewState = CalendarViewModels.Count > 0 ? ContentViewState.Normal : ContentViewState.Empty;
                     if (callback != null)
                     {
                         callback(p);
@@ -1132,8 +1132,8 @@ namespace Weldefen.Coolendar2.ViewModels
                             if (!IsFilterSatisfied(viewModel)) return;
 
                             CalendarViewModels.Add(viewModel);
-                            // Adding the first item moves the view out of NoContent.
-                            ContentViewState = CalendarViewModels.Count > 0 ? ContentViewState.Completed : ContentViewState.NoContent;
+                            // Adding the first item moves the view out of Empty.
+                            ContentViewState = CalendarViewModels.Count > 0 ? ContentViewState.Normal : ContentViewState.Empty;
                         }), DispatcherPriority.Loaded);
                     }, false);
                 }, false);
@@ -1266,7 +1266,7 @@ namespace Weldefen.Coolendar2.ViewModels
                                 {
                                     // The list is rebuilt from scratch from the reload result, and
                                     // Standings is replaced to match.
-                                    ContentViewState = result.Result.Calendars.Count > 0 ? ContentViewState.Completed : ContentViewState.NoContent;
+                                    ContentViewState = result.Result.Calendars.Count > 0 ? ContentViewState.Normal : ContentViewState.Empty;
                                     CalendarViewModels.Clear();
                                     foreach (var p in result.Result.Calendars)
                                     {

@@ -144,6 +144,11 @@ namespace Weldefen.Coolendar2.ViewModels
                                                                                                {
                                                                                                    Close();
                                                                                                }
+                                                                                               // The view leaves nothing current when its first item arrives.
+                                                                                               else if(SchedulableItemCollectionView.CurrentItem == null)
+                                                                                               {
+                                                                                                   SchedulableItemCollectionView.MoveCurrentToFirst();
+                                                                                               }
                                                                                            },
                                                                                            DispatcherPriority.Loaded);
                                                                                break;

@@ -174,7 +174,7 @@ namespace Weldefen.Coolendar2.ViewModels
                 throw new ArgumentNullException("collection");
 
             if (item == null)
-                return Collections.EmptyArray<T>.Value;
+                return CoolendarCommonApi.Collections.EmptyArray<T>.Value;
 
             if (item.IsSelected)
                 return collection.GetSelectedItems();

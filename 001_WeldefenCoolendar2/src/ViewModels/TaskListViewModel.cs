@@ -351,13 +351,13 @@ namespace Weldefen.Coolendar2.ViewModels
                     {
                         // Related items are computed from the current list each time, so the
                         // target set follows the selection at the moment the command runs.
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         this.EditIsImportantTask(targets.ToArray(), true);
                     },
                     (p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         return this.CanEditIsImportantTask(targets.ToArray(), true);
                     });
@@ -375,13 +375,13 @@ namespace Weldefen.Coolendar2.ViewModels
                 {
                     this.isNormalTaskForRelatedCommand = new DelegateCommand<TaskListItemViewModel>((p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         this.EditIsImportantTask(targets.ToArray(), false);
                     },
                     (p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         return this.CanEditIsImportantTask(targets.ToArray(), false);
                     });
@@ -399,13 +399,13 @@ namespace Weldefen.Coolendar2.ViewModels
                 {
                     this.isCompletedTaskForRelatedCommand = new DelegateCommand<TaskListItemViewModel>((p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         this.EditIsCompletedTask(targets.ToArray(), true);
                     },
                     (p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         return this.CanEditIsCompletedTask(targets.ToArray(), true);
                     });
@@ -423,13 +423,13 @@ namespace Weldefen.Coolendar2.ViewModels
                 {
                     this.isNotCompletedTaskForRelatedCommand = new DelegateCommand<TaskListItemViewModel>((p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         this.EditIsCompletedTask(targets.ToArray(), false);
                     },
                     (p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         return this.CanEditIsCompletedTask(targets.ToArray(), false);
                     });
@@ -447,13 +447,13 @@ namespace Weldefen.Coolendar2.ViewModels
                 {
                     this.deleteTaskForRelatedCommand = new DelegateCommand<TaskListItemViewModel>((p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         this.DeleteTask(targets.ToArray());
                     },
                     (p) =>
                     {
-                        IEnumerable<TaskListItemViewModel> targets = p.GetRelatedItems(this.RawTaskViewModels);
+                        IEnumerable<TaskListItemViewModel> targets = this.RawTaskViewModels.GetRelatedItems(p);
 
                         return this.CanDeleteTask(targets.ToArray());
                     });

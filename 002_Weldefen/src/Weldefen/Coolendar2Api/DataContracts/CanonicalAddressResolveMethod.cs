@@ -7,7 +7,7 @@ namespace Weldefen.Coolendar2Api.DataContracts
     /// <summary>
     /// Method for WcfService's SignIn to resolve canonical address
     /// </summary>
-    internal class CanonicalAddressResolveMethod
+    public class CanonicalAddressResolveMethod
     {
         private static readonly string HttpsPrefix = Uri.UriSchemeHttps + Uri.SchemeDelimiter;
         private static readonly string HttpPrefix = Uri.UriSchemeHttp + Uri.SchemeDelimiter;
@@ -17,6 +17,32 @@ namespace Weldefen.Coolendar2Api.DataContracts
         private const int WinServiceForCoolMessengerHttpsPort = 22911;
         private static readonly string[] EmptyStringArray = new string[0];
         internal const string DefaultServicePath = "/coolendar2";
+
+        /// <summary>
+        /// The form in which an address is shown and kept: without surrounding blanks, a leading
+        /// "http://" or "https://" and trailing slashes, in lower case. Null stays null.
+        /// </summary>
+        /// <param name="value">address</param>
+        /// <returns>Normalized address</returns>
+        public static string NormalizeValue(string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            string normalizedValue = value.Trim().ToLowerInvariant();
+            if (normalizedValue.StartsWith(HttpsPrefix))
+            {
+                normalizedValue = normalizedValue.Substring(HttpsPrefix.Length);
+            }
+            else if (normalizedValue.StartsWith(HttpPrefix))
+            {
+                normalizedValue = normalizedValue.Substring(HttpPrefix.Length);
+            }
+
+            return normalizedValue.TrimEnd('/');
+        }
 
         /// <summary>
         /// Resolving canonical address

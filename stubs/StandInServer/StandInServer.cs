@@ -1,0 +1,110 @@
+// Stands in for the servers the client talks to (PROJECT.md decision 3): hosts Core.svc,
+// FileStorage.svc and the log, update and notice services on loopback, over one data store
+// seeded from the data file.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Dispatcher;
+using Weldefen.Coolendar2Api.ServiceContracts;
+
+namespace Weldefen.Coolendar2.StandIn
+{
+    public sealed class StandInServer : IDisposable
+    {
+        public const int DefaultPort = 22900;
+        public const string DefaultDataFileName = "StandInData.xml";
+
+        public const string CorePath = "coolendar2/Core.svc";
+        public const string FileStoragePath = "coolendar2/FileStorage.svc";
+        public const string LogPath = "log/Core.svc";
+        public const string UpdatePath = "update/Core.svc";
+        public const string NoticePath = "notice/Core.svc";
+
+        readonly List<ServiceHost> hosts = new List<ServiceHost>();
+
+        /// <param name="dataFilePath">The data file; null or empty takes StandInData.xml beside
+        /// the program. A relative path starts at the program's folder.</param>
+        public StandInServer(string dataFilePath, int port)
+        {
+            string folder = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
+            this.DataFilePath = Path.GetFullPath(Path.Combine(folder, string.IsNullOrEmpty(dataFilePath) ? DefaultDataFileName : dataFilePath));
+            this.Store = DataStore.Load(this.DataFilePath);
+            this.BaseAddress = new Uri("http://localhost:" + port + "/");
+        }
+
+        public string DataFilePath { get; private set; }
+
+        /// <summary>
+        /// http://localhost:{port}/; the services listen at the *Path constants below it.
+        /// </summary>
+        public Uri BaseAddress { get; private set; }
+
+        public DataStore Store { get; private set; }
+
+        public IEnumerable<Uri> Addresses
+        {
+            get { return this.hosts.SelectMany(h => h.Description.Endpoints).Select(e => e.Address.Uri); }
+        }
+
+        public void Start()
+        {
+            var coreAddress = new Uri(this.BaseAddress, CorePath);
+            var fileStorageAddress = new Uri(this.BaseAddress, FileStoragePath);
+
+            this.Open(new CoreService(this.Store, coreAddress), typeof(ICore), coreAddress, ServiceBindings.Create(coreAddress));
+            this.Open(new FileStorageService(this.Store, fileStorageAddress), typeof(IFileStorage), fileStorageAddress, ServiceBindings.Create(fileStorageAddress));
+            this.Open(new LogService(this.Store), typeof(WcfProxies.Coolendar2Log.ICore), new Uri(this.BaseAddress, LogPath), new BasicHttpBinding());
+            this.Open(new UpdateService(this.Store), typeof(WcfProxies.Coolendar2Update.ICore), new Uri(this.BaseAddress, UpdatePath), new BasicHttpBinding());
+            this.Open(new NoticeService(this.Store), typeof(WcfProxies.CoolendarNotice.ICore), new Uri(this.BaseAddress, NoticePath), new BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 });
+        }
+
+        void Open(object service, Type contract, Uri address, BasicHttpBinding binding)
+        {
+            // Only the host name given (localhost) is listened on, never every interface.
+            binding.HostNameComparisonMode = HostNameComparisonMode.Exact;
+
+            var host = new ServiceHost(service);
+            host.AddServiceEndpoint(contract, binding, address);
+            host.Open();
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+                dispatcher.ErrorHandlers.Add(new FaultPassingErrorHandler());
+            this.hosts.Add(host);
+        }
+
+        public void Dispose()
+        {
+            foreach (var host in this.hosts)
+            {
+                try
+                {
+                    host.Close();
+                }
+                catch (CommunicationException)
+                {
+                    host.Abort();
+                }
+                catch (TimeoutException)
+                {
+                    host.Abort();
+                }
+            }
+            this.hosts.Clear();
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on now, for tests hosting the server in-process.
+        /// </summary>
+        public static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
