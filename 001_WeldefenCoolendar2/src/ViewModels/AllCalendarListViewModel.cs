@@ -530,7 +530,7 @@ namespace Weldefen.Coolendar2.ViewModels
 			{
 				var userFilter = new UserFilter(true)
 				{
-					SearchTargets = UserSearchTargets.DisplayName | UserSearchTargets.AccountId,
+					SearchTargets = UserSearchTargets.Name | UserSearchTargets.LoginName,
 					SearchWords = searchWords,
 				};
 

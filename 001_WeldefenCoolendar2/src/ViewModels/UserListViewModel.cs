@@ -103,7 +103,7 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             var filter = new UserFilter(true)
             {
-                SearchTargets = UserSearchTargets.DisplayName | UserSearchTargets.AccountId,
+                SearchTargets = UserSearchTargets.Name | UserSearchTargets.LoginName,
                 SearchWords = Filter.NormalizeSearchWords(searchWords),
             };
             var sort = new Sort<UserSortTarget>(true) { Target = UserSortTarget.Name, Direction = ListSortDirection.Ascending };

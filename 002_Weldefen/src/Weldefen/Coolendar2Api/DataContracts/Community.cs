@@ -477,17 +477,15 @@ namespace Weldefen.Coolendar2Api.DataContracts
 
     #region UserSearchTargets
     /// <summary>
-    /// Which texts of a user the search words are looked for in. The sign-in id is also called
-    /// the login name or account id, the name the display name.
+    /// Which texts of a user the search words are looked for in: the name, the sign-in id (login name)
+    /// and the description.
     /// </summary>
     [Flags]
     public enum UserSearchTargets : uint
     {
         None = 0,
         Name = 1,
-        DisplayName = Name,
         LoginName = 2,
-        AccountId = LoginName,
         Description = 4,
         All = 0xFFFFFFFF
     }
