@@ -386,7 +386,7 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             var persistedData = new PersistedData(true);
 
-            persistedData.SearchWords = Filter.NormalizeSearchWords(SearchWords);
+            persistedData.SearchWords = SearchWords;
             persistedData.UnselectedCalendarKeys = UnselectedCalendarKeys.ToArray();
             persistedData.IsScheduleIncluded = IsScheduleIncluded;
             persistedData.IsCalendarlessScheduleIncluded = IsCalendarlessScheduleIncluded;
@@ -399,6 +399,7 @@ namespace Weldefen.Coolendar2.ViewModels
             persistedData.IsBusinessTripTopicIncluded = IsBusinessTripTopicIncluded;
             persistedData.IsResourceTopicIncluded = IsResourceTopicIncluded;
             persistedData.IsCustomTopicIncluded = IsCustomTopicIncluded;
+            persistedData.Normalize();
 
             return persistedData.Serialize();
         }
