@@ -24,7 +24,6 @@ namespace Weldefen.Coolendar2
         private readonly object syncRoot = new object();
         private readonly HashSet<int> knownNoticeKeys = new HashSet<int>();
         private readonly List<Notice> pendingNotices = new List<Notice>();
-        private readonly AutoResetEvent checkRequestedEvent = new AutoResetEvent(false);
 
         public NoticeManager()
         {
@@ -45,11 +44,6 @@ namespace Weldefen.Coolendar2
                 lock (this.syncRoot)
                     return this.pendingNotices.Count;
             }
-        }
-
-        public void CheckForNoticesAsync()
-        {
-            this.checkRequestedEvent.Set();
         }
 
         /// <summary>
@@ -113,7 +107,7 @@ namespace Weldefen.Coolendar2
                 catch
                 {
                 }
-                this.checkRequestedEvent.WaitOne(CheckInterval);
+                Thread.Sleep(CheckInterval);
             }
         }
 

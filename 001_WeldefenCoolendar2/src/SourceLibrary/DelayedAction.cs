@@ -36,11 +36,6 @@ namespace Weldefen.Coolendar2.SourceLibrary
         {
         }
 
-        public bool IsPending
-        {
-            get { return this.timer.IsEnabled; }
-        }
-
         /// <summary>
         /// Cancels a pending run and schedules the action again after the full delay.
         /// </summary>

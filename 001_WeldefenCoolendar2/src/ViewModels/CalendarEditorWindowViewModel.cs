@@ -97,12 +97,12 @@ namespace Weldefen.Coolendar2.ViewModels
 
         public ListCollectionView ReadWriteAuthorityCommunityItemCollectionView
         {
-            get { return this.readWriteAuthorityCommunityItemCollectionView ?? (this.readWriteAuthorityCommunityItemCollectionView = CreateSortedView(this.ReadWriteAuthorityCommunityItemViewModels)); }
+            get { return this.readWriteAuthorityCommunityItemCollectionView ?? (this.readWriteAuthorityCommunityItemCollectionView = CommunityItemViewModel.CreateSortedView(this.ReadWriteAuthorityCommunityItemViewModels)); }
         }
 
         public ListCollectionView ReadAuthorityCommunityItemCollectionView
         {
-            get { return this.readAuthorityCommunityItemCollectionView ?? (this.readAuthorityCommunityItemCollectionView = CreateSortedView(this.ReadAuthorityCommunityItemViewModels)); }
+            get { return this.readAuthorityCommunityItemCollectionView ?? (this.readAuthorityCommunityItemCollectionView = CommunityItemViewModel.CreateSortedView(this.ReadAuthorityCommunityItemViewModels)); }
         }
 
         private ObservableCollection<CommunityItemViewModel> CreateAuthorityCollection()
@@ -110,14 +110,6 @@ namespace Weldefen.Coolendar2.ViewModels
             var collection = new ObservableCollection<CommunityItemViewModel>();
             collection.CollectionChanged += (_, e) => this.MarkDirty();
             return collection;
-        }
-
-        private static ListCollectionView CreateSortedView(ObservableCollection<CommunityItemViewModel> collection)
-        {
-            var view = new ListCollectionView(collection);
-            foreach (var sortDescription in CommunityItemViewModel.DefaultSortDescriptions)
-                view.SortDescriptions.Add(sortDescription);
-            return view;
         }
 
         /// <summary>
@@ -177,18 +169,13 @@ namespace Weldefen.Coolendar2.ViewModels
             return !this.IsViewMode && this.IsNormal;
         }
 
-        private static bool Contains(IEnumerable<CommunityItemViewModel> viewModels, CommunityItem communityItem)
-        {
-            return viewModels.Any(p => p.Key == communityItem.Key && p.IsGroup == (communityItem is Group));
-        }
-
         /// <summary>
         /// True when one of the items is not yet in the list it is moved to.
         /// </summary>
         public bool CanMoveAuthorityCommunityItem(IList<CommunityItem> communityItems, bool isWriteAuthority)
         {
             var target = isWriteAuthority ? this.ReadWriteAuthorityCommunityItemViewModels : this.ReadAuthorityCommunityItemViewModels;
-            return this.CanDropCommunityItem() && communityItems != null && communityItems.Any(p => !Contains(target, p));
+            return this.CanDropCommunityItem() && communityItems != null && communityItems.Any(p => !target.Any(q => q.Represents(p)));
         }
 
         /// <summary>
@@ -202,11 +189,11 @@ namespace Weldefen.Coolendar2.ViewModels
 
             var target = isWriteAuthority ? this.ReadWriteAuthorityCommunityItemViewModels : this.ReadAuthorityCommunityItemViewModels;
             var other = isWriteAuthority ? this.ReadAuthorityCommunityItemViewModels : this.ReadWriteAuthorityCommunityItemViewModels;
-            foreach (var communityItem in communityItems.Where(p => !Contains(target, p)).ToArray())
+            foreach (var communityItem in communityItems.Where(p => !target.Any(q => q.Represents(p))).ToArray())
             {
-                foreach (var item in other.Where(p => p.Key == communityItem.Key && p.IsGroup == (communityItem is Group)).ToArray())
+                foreach (var item in other.Where(p => p.Represents(communityItem)).ToArray())
                     other.Remove(item);
-                target.Add(ScheduleEditorWindowViewModel.CreateCommunityItemViewModel(this.Dispatcher, communityItem));
+                target.Add(CommunityItemViewModel.Create(this.Dispatcher, communityItem));
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Windows.Data;
 using System.Windows.Threading;
 using Weldefen.Coolendar2Api.DataContracts;
 
@@ -25,6 +27,33 @@ namespace Weldefen.Coolendar2.ViewModels
         protected CommunityItemViewModel(Dispatcher dispatcher)
             : base(dispatcher)
         { }
+
+        /// <summary>
+        /// A view of the items in the DefaultSortDescriptions order.
+        /// </summary>
+        public static ListCollectionView CreateSortedView(IList viewModels)
+        {
+            var view = new ListCollectionView(viewModels);
+            foreach (var sortDescription in DefaultSortDescriptions)
+                view.SortDescriptions.Add(sortDescription);
+            return view;
+        }
+
+        public static CommunityItemViewModel Create(Dispatcher dispatcher, CommunityItem communityItem)
+        {
+            var group = communityItem as Group;
+            if (group != null)
+                return new GroupViewModel(dispatcher, group);
+            return new UserViewModel(dispatcher, (User)communityItem);
+        }
+
+        /// <summary>
+        /// <c>true</c> when this is the view model of the user or group.
+        /// </summary>
+        public bool Represents(CommunityItem communityItem)
+        {
+            return this.Key == communityItem.Key && this.IsGroup == (communityItem is Group);
+        }
 
         /// <summary>
         /// Converts the view model back to its data contract (a User or a Group).

@@ -417,18 +417,6 @@ namespace Weldefen.Coolendar2.ViewModels
             }
         }
 
-        private DelegateCommand refreshCommand;
-        public ICommand RefreshCommand
-        {
-            get
-            {
-                if (refreshCommand == null)
-                    refreshCommand = new DelegateCommand(() => LoadAsync(false, true), () => CanLoadAsync(true));
-
-                return refreshCommand;
-            }
-        }
-
         private DelegateCommand closeCommand;
         public ICommand CloseCommand
         {

@@ -320,16 +320,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
         public ListCollectionView ReadAuthorityCommunityItemCollectionView
         {
-            get
-            {
-                if (this.readAuthorityCommunityItemCollectionView == null)
-                {
-                    this.readAuthorityCommunityItemCollectionView = new ListCollectionView(this.ReadAuthorityCommunityItemViewModels);
-                    foreach (var sortDescription in CommunityItemViewModel.DefaultSortDescriptions)
-                        this.readAuthorityCommunityItemCollectionView.SortDescriptions.Add(sortDescription);
-                }
-                return this.readAuthorityCommunityItemCollectionView;
-            }
+            get { return this.readAuthorityCommunityItemCollectionView ?? (this.readAuthorityCommunityItemCollectionView = CommunityItemViewModel.CreateSortedView(this.ReadAuthorityCommunityItemViewModels)); }
         }
 
         /// <summary>
@@ -388,12 +379,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
         public bool CanMoveAuthorityCommunityItem(IList<CommunityItem> communityItems)
         {
-            return communityItems != null && communityItems.Any(p => !this.ContainsAuthorityCommunityItem(p));
-        }
-
-        private bool ContainsAuthorityCommunityItem(CommunityItem communityItem)
-        {
-            return this.ReadAuthorityCommunityItemViewModels.Any(p => p.Key == communityItem.Key && p.IsGroup == (communityItem is Group));
+            return communityItems != null && communityItems.Any(p => !this.ReadAuthorityCommunityItemViewModels.Any(q => q.Represents(p)));
         }
 
         /// <summary>
@@ -404,16 +390,8 @@ namespace Weldefen.Coolendar2.ViewModels
             if (!this.CanDropCommunityItem() || communityItems == null)
                 return;
 
-            foreach (var communityItem in communityItems.Where(p => !this.ContainsAuthorityCommunityItem(p)).ToArray())
-                this.ReadAuthorityCommunityItemViewModels.Add(CreateCommunityItemViewModel(this.Dispatcher, communityItem));
-        }
-
-        internal static CommunityItemViewModel CreateCommunityItemViewModel(Dispatcher dispatcher, CommunityItem communityItem)
-        {
-            var group = communityItem as Group;
-            if (group != null)
-                return new GroupViewModel(dispatcher, group);
-            return new UserViewModel(dispatcher, (User)communityItem);
+            foreach (var communityItem in communityItems.Where(p => !this.ReadAuthorityCommunityItemViewModels.Any(q => q.Represents(p))).ToArray())
+                this.ReadAuthorityCommunityItemViewModels.Add(CommunityItemViewModel.Create(this.Dispatcher, communityItem));
         }
 
         #endregion

@@ -56,16 +56,6 @@ namespace Weldefen.Coolendar2.ViewModels
             }
         }
 
-        public TaskSortTarget SortTarget
-        {
-            get { return this.sortTarget; }
-        }
-
-        public ListSortDirection SortDirection
-        {
-            get { return this.sortDirection; }
-        }
-
         public string OrderByDueDateText
         {
             get
@@ -168,7 +158,7 @@ namespace Weldefen.Coolendar2.ViewModels
                 this.sortDirection = target == TaskSortTarget.DueDate ? ListSortDirection.Ascending : ListSortDirection.Descending;
             }
 
-            this.OnPropertyChanged("SortTarget", "SortDirection", "OrderByDueDateText", "OrderByIsImportantText", "OrderByCreateDateText");
+            this.OnPropertyChanged("OrderByDueDateText", "OrderByIsImportantText", "OrderByCreateDateText");
             this.Search();
         }
 

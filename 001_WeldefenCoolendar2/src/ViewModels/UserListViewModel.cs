@@ -42,9 +42,7 @@ namespace Weldefen.Coolendar2.ViewModels
             {
                 if (this.userCollectionView == null)
                 {
-                    this.userCollectionView = new ListCollectionView(this.UserViewModels);
-                    foreach (var sortDescription in CommunityItemViewModel.DefaultSortDescriptions)
-                        this.userCollectionView.SortDescriptions.Add(sortDescription);
+                    this.userCollectionView = CommunityItemViewModel.CreateSortedView(this.UserViewModels);
                     this.userCollectionView.CurrentChanged += (_, e) => this.OnPropertyChanged("SelectedItem");
                 }
                 return this.userCollectionView;
