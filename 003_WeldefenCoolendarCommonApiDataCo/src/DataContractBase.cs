@@ -33,14 +33,6 @@ namespace Weldefen.CoolendarCommonApi.DataContracts
         }
 
         /// <summary>
-        /// Whether <see cref="Freeze"/> has been called; a frozen object refuses every change.
-        /// </summary>
-        public bool IsFrozen
-        {
-            get { return isFrozen; }
-        }
-
-        /// <summary>
         /// When overridden in a derived class, resets the object hierarchy to default values. The
         /// base holds no data of its own.
         /// </summary>

@@ -61,26 +61,6 @@ namespace Weldefen.Coolendar2.StandIn
             }
         }
 
-        public void DeleteFileInfo(string sessionKey, IList<int> keys)
-        {
-            lock (this.Store.SyncRoot)
-            {
-                var caller = this.Authenticate(sessionKey);
-                var deleted = Keys(keys).Distinct().Select(key => this.Store.FileInfos.FirstOrDefault(p => p.Key == key) ?? throw Faults.NotFound("file", key)).ToList();
-                if (deleted.Any(p => p.OwnerKey != caller.Key && !caller.User.IsAdmin))
-                    throw Faults.AccessDenied("delete another user's file");
-
-                foreach (var file in deleted)
-                {
-                    this.Store.FileInfos.Remove(file);
-                    this.Store.FileContents.Remove(file.Key);
-                    this.receivedLengths.Remove(file.Key);
-                    this.Store.FileLinks.RemoveAll(p => p.Key.FileInfoKey == file.Key);
-                    this.Store.AddChange(caller.Session, ChangeTargetType.FileInfo, file.Key, null, true);
-                }
-            }
-        }
-
         public IList<Folder> GetFolderByKey(string sessionKey, IList<int> keys)
         {
             lock (this.Store.SyncRoot)

@@ -77,7 +77,6 @@ namespace Weldefen.DataContracts.Tests
 
             var copy = new Sort<PublicCalendarSortTarget>(sort);
             copy.Direction = ListSortDirection.Ascending;
-            Assert.False(copy.IsFrozen);
             Assert.Equal(ListSortDirection.Descending, sort.Direction);
             Assert.Throws<ArgumentException>(() => new Sort<PublicCalendarSortTarget>(true) { Target = (PublicCalendarSortTarget)99 }.Validate());
         }
@@ -98,7 +97,7 @@ namespace Weldefen.DataContracts.Tests
             var parsed = DataContractBase.Parse<Repeat>(repeat.Serialize());
 
             Assert.Equal(repeat, parsed);
-            Assert.False(parsed.IsFrozen);
+            parsed.Interval = 3;
             Assert.NotEqual(repeat, new Repeat(repeat) { Exceptions = new[] { 7, 3 } });
             Assert.Throws<ArgumentNullException>(() => DataContractBase.Parse<Repeat>(null));
         }

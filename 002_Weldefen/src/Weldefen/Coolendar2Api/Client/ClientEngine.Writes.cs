@@ -192,33 +192,30 @@ namespace Weldefen.Coolendar2Api.Client
 
         public void SetDefaultColorConfigAsync(DefaultColorConfig config, Action<AsyncEndedEventArgs> callback = null)
         {
-            SetConfigAsync(config, callback, ChangeTargetType.DefaultColorConfig, () =>
-            {
-                CallCore((core, key) => { core.SetDefaultColorConfig(key, config); return true; });
-                var stored = CallCore((core, key) => core.GetDefaultColorConfig(key));
-                OnStateChanged(TagType.DefaultColorConfigChanged, new DefaultColorConfigChangedTag(stored));
-            });
+            SetConfigAsync(config, callback, ChangeTargetType.DefaultColorConfig,
+                () => CallCore((core, key) => { core.SetDefaultColorConfig(key, config); return true; }),
+                cache => OnStateChanged(TagType.DefaultColorConfigChanged, new DefaultColorConfigChangedTag(cache.DefaultColorConfig)));
         }
 
         public void SetDataDisplayConfigAsync(DataDisplayConfig config, Action<AsyncEndedEventArgs> callback = null)
         {
-            SetConfigAsync(config, callback, ChangeTargetType.DataDisplayConfig, () =>
-            {
-                CallCore((core, key) => { core.SetDataDisplayConfig(key, config); return true; });
-                var stored = CallCore((core, key) => core.GetDataDisplayConfig(key));
-                OnStateChanged(TagType.DataDisplayConfig, new DataDisplayConfigChangedTag(stored));
-            });
+            SetConfigAsync(config, callback, ChangeTargetType.DataDisplayConfig,
+                () => CallCore((core, key) => { core.SetDataDisplayConfig(key, config); return true; }),
+                cache => OnStateChanged(TagType.DataDisplayConfig, new DataDisplayConfigChangedTag(cache.DataDisplayConfig)));
         }
 
         public void SetPublicScheduleConfigAsync(PublicScheduleConfig config, Action<AsyncEndedEventArgs> callback = null)
         {
-            SetConfigAsync(config, callback, ChangeTargetType.PublicScheduleConfig, () =>
-            {
-                CallCore((core, key) => { core.SetPublicScheduleConfig(key, config); return true; });
-            });
+            SetConfigAsync(config, callback, ChangeTargetType.PublicScheduleConfig,
+                () => CallCore((core, key) => { core.SetPublicScheduleConfig(key, config); return true; }),
+                cache => { });
         }
 
-        private void SetConfigAsync(object config, Action<AsyncEndedEventArgs> callback, ChangeTargetType targetType, Action write)
+        /// <summary>
+        /// Writes the config, reads it back into the copy with the sync set and announces it from
+        /// there, so a listener reading the cached config sees the new one.
+        /// </summary>
+        private void SetConfigAsync(object config, Action<AsyncEndedEventArgs> callback, ChangeTargetType targetType, Action write, Action<SyncCache> announce)
         {
             if (config == null) throw new ArgumentNullException("config");
 
@@ -226,6 +223,9 @@ namespace Weldefen.Coolendar2Api.Client
             {
                 write();
                 ApplyChanges(new[] { new ChangeEntry { TargetType = targetType } }, false);
+                var current = session;
+                if (current == null) throw new InvalidOperationException(ClientResources.S_NotSignedIn);
+                announce(current.Cache);
             });
         }
 
@@ -257,22 +257,6 @@ namespace Weldefen.Coolendar2Api.Client
                 foreach (var key in keys)
                 {
                     OnStateChanged(TagType.FileLinkDeleted, new FileLinkDeletedTag(key, false));
-                }
-            });
-        }
-
-        /// <summary>
-        /// Deletes files from the storage, and with them every link to them.
-        /// </summary>
-        public void DeleteFileInfoAsync(IList<int> keys, Action<AsyncEndedEventArgs> callback = null)
-        {
-            WriteAsync(keys, callback, () =>
-            {
-                CallFileStorage((fileStorage, key) => { fileStorage.DeleteFileInfo(key, keys); return true; });
-                foreach (var key in keys)
-                {
-                    RemoveFileLinksOfFileInfo(key);
-                    OnStateChanged(TagType.FileLinkDeletedByFileInfoKey, new FileLinkDeletedByFileInfoKeyTag(key));
                 }
             });
         }

@@ -18,12 +18,6 @@ namespace Weldefen.Coolendar2Api.ServiceContracts
         [OperationContract]
         IList<FileInfo> GetFileInfo(string sessionKey, FileInfoFilter filter, Range range, Sort<FileInfoSortTarget> sort);
 
-        /// <summary>
-        /// Deletes the files and every link to them.
-        /// </summary>
-        [OperationContract]
-        void DeleteFileInfo(string sessionKey, IList<int> keys);
-
         [OperationContract]
         IList<Folder> GetFolderByKey(string sessionKey, IList<int> keys);
 
