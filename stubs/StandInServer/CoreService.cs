@@ -216,7 +216,8 @@ namespace Weldefen.Coolendar2.StandIn
         }
 
         /// <summary>
-        /// The children of the filter's ParentKey; the root groups when it is null or the all-users group.
+        /// The children of the filter's ParentKey; the root groups when it is null, the all-users group
+        /// or int.MaxValue, the root key that clients send to a server of version 2.0.18 or lower, as this one declares.
         /// </summary>
         public IList<Group> GetGroup(string sessionKey, GroupFilter filter, Range range, Sort<GroupSortTarget> sort)
         {
@@ -227,7 +228,7 @@ namespace Weldefen.Coolendar2.StandIn
             lock (this.Store.SyncRoot)
             {
                 this.Authenticate(sessionKey);
-                var parentKey = filter != null && filter.ParentKey != Authorizer.AllGroupKey ? filter.ParentKey : null;
+                var parentKey = filter != null && filter.ParentKey != Authorizer.AllGroupKey && filter.ParentKey != int.MaxValue ? filter.ParentKey : null;
                 var groups = Sorted(this.Store.Groups.Where(p => p.ParentKey == parentKey), sort, target =>
                     target == GroupSortTarget.Name ? p => p.Name :
                     target == GroupSortTarget.Priority ? (Func<Group, object>)(p => p.Priority) : p => p.Key);

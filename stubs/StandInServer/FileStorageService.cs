@@ -90,8 +90,8 @@ namespace Weldefen.Coolendar2.StandIn
         }
 
         /// <summary>
-        /// Links an uploaded file to an item the caller may edit; a link already there is
-        /// replaced.
+        /// Links a file to an item the caller may edit; a link already there is replaced. A file not
+        /// uploaded yet is linked by its uploader only, who links it before the upload starts.
         /// </summary>
         public void AddFileLink(string sessionKey, IList<FileLink> fileLinks)
         {
@@ -103,7 +103,7 @@ namespace Weldefen.Coolendar2.StandIn
                 {
                     var link = new FileLink(Faults.Require(given, "file link"));
                     Faults.Check(link);
-                    if (!this.Store.FileInfos.Any(p => p.Key == link.Key.FileInfoKey && p.IsUploaded))
+                    if (!this.Store.FileInfos.Any(p => p.Key == link.Key.FileInfoKey && (p.IsUploaded || p.OwnerKey == caller.Key)))
                         throw Faults.NotFound("file", link.Key.FileInfoKey);
                     if (!this.CanEditTarget(caller, this.TargetOf(link.Key.Target)))
                         throw Faults.AccessDenied("attach files to this item");

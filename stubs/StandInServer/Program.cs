@@ -9,8 +9,8 @@ namespace Weldefen.Coolendar2.StandIn
     static class Program
     {
         /// <summary>
-        /// Settings "Port" and "DataFile" of Coolendar2StandInServer.exe.config; "--port N" and
-        /// "--data PATH" on the command line take precedence.
+        /// Settings "Port", "DataFile" and "UpdateFile" of Coolendar2StandInServer.exe.config; "--port N"
+        /// and "--data PATH" on the command line take precedence.
         /// </summary>
         static int Main(string[] args)
         {
@@ -31,7 +31,7 @@ namespace Weldefen.Coolendar2.StandIn
             }
 
             using (var stopped = new ManualResetEvent(false))
-            using (var server = new StandInServer(dataFilePath, port))
+            using (var server = new StandInServer(dataFilePath, port, ConfigurationManager.AppSettings["UpdateFile"]))
             {
                 server.Start();
                 Console.WriteLine("Coolendar2 stand-in server, data file {0}", server.DataFilePath);

@@ -63,7 +63,7 @@ namespace Weldefen.Coolendar2.StandIn
                 .Select(p => new ExpandedStanding(true)
                 {
                     GroupPath = this.Store.GroupPathOf(p.GroupKey).ToArray(),
-                    RankPath = p.RankKey.HasValue ? this.Store.RankPathOf(p.RankKey.Value).ToArray() : new Rank[0],
+                    RankPath = p.RankKey.HasValue ? this.Store.RankPathOf(p.RankKey.Value).ToArray() : null,
                     Priority = p.Priority,
                 })
                 .ToArray();

@@ -1,6 +1,6 @@
 // Stands in for the servers the client talks to (PROJECT.md decision 3): hosts Core.svc,
 // FileStorage.svc and the log, update and notice services on loopback, over one data store
-// seeded from the data file.
+// seeded from the data file, and serves the update file at the update answer's download addresses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,7 @@ namespace Weldefen.Coolendar2.StandIn
     {
         public const int DefaultPort = 22900;
         public const string DefaultDataFileName = "StandInData.xml";
+        public const string DefaultUpdateFileName = "Coolendar2Installer.exe";
 
         public const string CorePath = "coolendar2/Core.svc";
         public const string FileStoragePath = "coolendar2/FileStorage.svc";
@@ -25,18 +26,24 @@ namespace Weldefen.Coolendar2.StandIn
         public const string NoticePath = "notice/Core.svc";
 
         readonly List<ServiceHost> hosts = new List<ServiceHost>();
+        HttpListener downloadListener = new HttpListener();
 
         /// <param name="dataFilePath">The data file; null or empty takes StandInData.xml beside
         /// the program. A relative path starts at the program's folder.</param>
-        public StandInServer(string dataFilePath, int port)
+        /// <param name="updateFilePath">The file the update answer's download addresses give; null or
+        /// empty takes Coolendar2Installer.exe beside the program. A relative path starts there too.</param>
+        public StandInServer(string dataFilePath, int port, string updateFilePath = null)
         {
             string folder = Path.GetDirectoryName(typeof(StandInServer).Assembly.Location);
             this.DataFilePath = Path.GetFullPath(Path.Combine(folder, string.IsNullOrEmpty(dataFilePath) ? DefaultDataFileName : dataFilePath));
+            this.UpdateFilePath = Path.GetFullPath(Path.Combine(folder, string.IsNullOrEmpty(updateFilePath) ? DefaultUpdateFileName : updateFilePath));
             this.Store = DataStore.Load(this.DataFilePath);
             this.BaseAddress = new Uri("http://localhost:" + port + "/");
         }
 
         public string DataFilePath { get; private set; }
+
+        public string UpdateFilePath { get; private set; }
 
         /// <summary>
         /// http://localhost:{port}/; the services listen at the *Path constants below it.
@@ -47,7 +54,7 @@ namespace Weldefen.Coolendar2.StandIn
 
         public IEnumerable<Uri> Addresses
         {
-            get { return this.hosts.SelectMany(h => h.Description.Endpoints).Select(e => e.Address.Uri); }
+            get { return this.hosts.SelectMany(h => h.Description.Endpoints).Select(e => e.Address.Uri).Concat(this.downloadListener.Prefixes.Select(p => new Uri(p.TrimEnd('/')))); }
         }
 
         public void Start()
@@ -58,8 +65,50 @@ namespace Weldefen.Coolendar2.StandIn
             this.Open(new CoreService(this.Store, coreAddress), typeof(ICore), coreAddress, ServiceBindings.Create(coreAddress));
             this.Open(new FileStorageService(this.Store, fileStorageAddress), typeof(IFileStorage), fileStorageAddress, ServiceBindings.Create(fileStorageAddress));
             this.Open(new LogService(this.Store), typeof(WcfProxies.Coolendar2Log.ICore), new Uri(this.BaseAddress, LogPath), new BasicHttpBinding());
-            this.Open(new UpdateService(this.Store), typeof(WcfProxies.Coolendar2Update.ICore), new Uri(this.BaseAddress, UpdatePath), new BasicHttpBinding());
+            this.Open(new UpdateService(this.Store, this.BaseAddress), typeof(WcfProxies.Coolendar2Update.ICore), new Uri(this.BaseAddress, UpdatePath), new BasicHttpBinding());
             this.Open(new NoticeService(this.Store), typeof(WcfProxies.CoolendarNotice.ICore), new Uri(this.BaseAddress, NoticePath), new BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 });
+
+            // The download addresses on this server, relative ones resolved as the update service answers them.
+            foreach (var address in this.Store.DownloadUrls.Values.Select(p => new Uri(this.BaseAddress, p)).Where(p => this.BaseAddress.IsBaseOf(p)).Distinct())
+                this.downloadListener.Prefixes.Add(address.AbsoluteUri + "/");
+            if (this.downloadListener.Prefixes.Count == 0)
+                return;
+            this.downloadListener.Start();
+            this.downloadListener.BeginGetContext(this.SendUpdateFile, this.downloadListener);
+        }
+
+        /// <summary>
+        /// Answers a request at a download address with the bytes of the update file, read now.
+        /// </summary>
+        void SendUpdateFile(IAsyncResult result)
+        {
+            var listener = (HttpListener)result.AsyncState;
+            HttpListenerContext context;
+            try
+            {
+                context = listener.EndGetContext(result);
+                listener.BeginGetContext(this.SendUpdateFile, listener);
+            }
+            catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                return; // stopped
+            }
+
+            using (var response = context.Response)
+            {
+                if (!File.Exists(this.UpdateFilePath))
+                {
+                    Console.WriteLine("update: {0} asked, but {1} is missing", context.Request.Url, this.UpdateFilePath);
+                    response.StatusCode = (int)HttpStatusCode.NotFound;
+                    return;
+                }
+                using (var file = File.OpenRead(this.UpdateFilePath))
+                {
+                    response.ContentType = "application/octet-stream";
+                    response.ContentLength64 = file.Length;
+                    file.CopyTo(response.OutputStream);
+                }
+            }
         }
 
         void Open(object service, Type contract, Uri address, BasicHttpBinding binding)
@@ -93,6 +142,9 @@ namespace Weldefen.Coolendar2.StandIn
                 }
             }
             this.hosts.Clear();
+            // A listener closed is done with; Start again takes a new one.
+            this.downloadListener.Close();
+            this.downloadListener = new HttpListener();
         }
 
         /// <summary>

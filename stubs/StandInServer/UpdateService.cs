@@ -1,6 +1,6 @@
 // Stands in for the update service that 001's UpdateManager asks
 // (001/src/WcfProxies/Coolendar2Update/ICore.cs): the latest client version, its description and
-// download address, from the data file.
+// download address, from the data file (a relative address starts at the server's).
 using System;
 using System.ServiceModel;
 using Weldefen.Coolendar2.WcfProxies.Coolendar2Update;
@@ -11,10 +11,12 @@ namespace Weldefen.Coolendar2.StandIn
     public class UpdateService : ICore
     {
         readonly DataStore store;
+        readonly Uri baseAddress;
 
-        public UpdateService(DataStore store)
+        public UpdateService(DataStore store, Uri baseAddress)
         {
             this.store = store;
+            this.baseAddress = baseAddress;
         }
 
         public WinClientInfo GetWinClientInfo(string preferredCulture, Platform platform)
@@ -27,7 +29,7 @@ namespace Weldefen.Coolendar2.StandIn
             {
                 LatestVersion = this.store.LatestVersion,
                 Description = this.store.UpdateDescription,
-                DownloadUrl = downloadUrl,
+                DownloadUrl = new Uri(this.baseAddress, downloadUrl).AbsoluteUri,
             };
         }
 

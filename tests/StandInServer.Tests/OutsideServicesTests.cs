@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.ServiceModel;
 using System.Threading;
 using Weldefen.Coolendar2.StandIn;
@@ -27,7 +28,7 @@ namespace StandInServer.Tests
   <Update LatestVersion='2.1.0'>
     <Description>New version</Description>
     <Download Platform='Win32' Url='http://localhost/setup32.msi' />
-    <Download Platform='Win64' Url='http://localhost/setup64.msi' />
+    <Download Platform='Win64' Url='update/setup64.exe' />
   </Update>
   <Notices>
     <Notice Key='1' CultureCode='en-US' StartDate='2020-01-01T00:00:00+00:00' EndDate='2100-01-01T00:00:00+00:00' Title='For all' ContentType='Text'>Hello</Notice>
@@ -39,11 +40,12 @@ namespace StandInServer.Tests
 </StandInData>";
 
             readonly string dataFilePath = Path.Combine(Path.GetTempPath(), "StandInServer.Tests." + Guid.NewGuid().ToString("N") + ".xml");
+            public readonly string UpdateFilePath = Path.Combine(Path.GetTempPath(), "StandInServer.Tests." + Guid.NewGuid().ToString("N") + ".exe");
 
             public ServerFixture()
             {
                 File.WriteAllText(dataFilePath, Data);
-                Server = new Weldefen.Coolendar2.StandIn.StandInServer(dataFilePath, Weldefen.Coolendar2.StandIn.StandInServer.GetFreePort());
+                Server = new Weldefen.Coolendar2.StandIn.StandInServer(dataFilePath, Weldefen.Coolendar2.StandIn.StandInServer.GetFreePort(), UpdateFilePath);
                 Server.Start();
             }
 
@@ -58,6 +60,7 @@ namespace StandInServer.Tests
             {
                 Server.Dispose();
                 File.Delete(dataFilePath);
+                File.Delete(UpdateFilePath);
             }
         }
 
@@ -101,8 +104,19 @@ namespace StandInServer.Tests
 
             Assert.Equal("2.1.0", info64.LatestVersion);
             Assert.Equal("New version", info64.Description);
-            Assert.Equal("http://localhost/setup64.msi", info64.DownloadUrl);
+            Assert.Equal(new Uri(fixture.Server.BaseAddress, "update/setup64.exe").AbsoluteUri, info64.DownloadUrl);
             Assert.Equal("http://localhost/setup32.msi", info32.DownloadUrl);
+        }
+
+        [Fact]
+        public void UpdateDownloadAddressGivesTheUpdateFile()
+        {
+            var bytes = Enumerable.Range(0, 100 * 1000).Select(p => (byte)(p * 13)).ToArray();
+            File.WriteAllBytes(fixture.UpdateFilePath, bytes);
+            var address = fixture.Open<Update.ICore>(Weldefen.Coolendar2.StandIn.StandInServer.UpdatePath).GetWinClientInfo("en-US", Update.Platform.Win64).DownloadUrl;
+
+            using (var client = new WebClient())
+                Assert.Equal(bytes, client.DownloadData(address));
         }
 
         [Theory]

@@ -150,7 +150,7 @@ namespace Weldefen.Coolendar2Api.Tests
         }
 
         [Fact]
-        public void UploadThenDownload_GivesTheSameBytes()
+        public void FileLinkedBeforeItsUpload_StandsAfterIt_AndDownloadGivesTheSameBytes()
         {
             var engine = SignIn("alice");
             var tags = Record(engine);
@@ -164,10 +164,16 @@ namespace Weldefen.Coolendar2Api.Tests
 
                 var fileInfo = WaitResult<FileInfo>(cb => engine.AddFileInfoAsync("report.bin", bytes.Length, cb));
                 Assert.False(fileInfo.IsUploaded);
+                // The editors link the new file to its item before they queue the upload.
+                var calendar = WaitResult<IList<Calendar>>(cb => engine.GetSyncCalendarAsync(cb)).First(p => p.OwnerKey == engine.GetIdentity().Key);
+                var link = new FileLink(true) { Key = new FileLinkKey(true) { FileInfoKey = fileInfo.Key, Target = new FileLinkTarget(true) { Type = FileLinkTargetType.Calendar, Key = calendar.Key } } };
+                var linked = Wait<AsyncEndedEventArgs>(cb => engine.AddFileLinkAsync(new[] { link }, cb));
+                Assert.True(linked.IsSuccess, linked.Error?.ToString());
                 var upload = Wait<AsyncEndedEventArgs>(cb => engine.UploadFileAsync(fileInfo.Key, source, callback: cb));
                 Assert.True(upload.IsSuccess, upload.Error?.ToString());
                 Assert.Equal(fileInfo.Key, Assert.IsType<UploadedTag>(Assert.Single(tags, p => p.TagType == TagType.Uploaded).Tag).FileInfoKey);
                 Assert.True(WaitResult<IList<FileInfo>>(cb => engine.GetFileInfoByKeyAsync(new[] { fileInfo.Key }, cb)).Single().IsUploaded);
+                Assert.Equal(calendar.Key, WaitResult<IList<FileLink>>(cb => engine.GetFileLinkByFileInfoKeyAsync(new[] { fileInfo.Key }, cb, true)).Single().Key.Target.Key);
 
                 var download = Wait<AsyncEndedEventArgs>(cb => engine.DownloadFileAsync(fileInfo.Key, target, callback: cb));
                 Assert.True(download.IsSuccess, download.Error?.ToString());
@@ -185,6 +191,37 @@ namespace Weldefen.Coolendar2Api.Tests
                 File.Delete(target);
                 SignOut(engine);
             }
+        }
+
+        [Fact]
+        public void PublicScheduleConfigWrite_AnnouncesTheFilterChange_HereAndBySync()
+        {
+            var watcher = SignIn("alice", TimeSpan.FromMilliseconds(200));
+            var writer = SignIn("alice");
+            var written = Record(writer);
+            var synced = new BlockingCollection<StateChangedEventArgs>();
+            watcher.StateChanged += (s, e) => synced.Add(e);
+
+            var set = Wait<AsyncEndedEventArgs>(cb => writer.SetPublicScheduleConfigAsync(new PublicScheduleConfig(true) { IsInUse = true }, cb));
+            Assert.True(set.IsSuccess, set.Error?.ToString());
+
+            Assert.Single(written, p => p.TagType == TagType.SchedulableItemFilterRelated);
+            Assert.Null(Next(synced, p => p.TagType == TagType.SchedulableItemFilterRelated).Tag);
+            SignOut(writer);
+            SignOut(watcher);
+        }
+
+        [Fact]
+        public void RootGroups_ComeForTheRootKeyTheClientSendsToThisServerVersion()
+        {
+            var engine = SignIn("alice");
+            // The group tree asks a server of version 2.0.18 or lower for the root groups with int.MaxValue.
+            Assert.True(new Version(engine.GetCachedMetadata().Version) <= new Version(2, 0, 18));
+
+            var roots = WaitResult<IList<Group>>(cb => engine.GetGroupAsync(new GroupFilter(true) { ParentKey = int.MaxValue }, null, null, cb));
+
+            Assert.Equal(new[] { "Weldefen" }, roots.Select(p => p.Name));
+            SignOut(engine);
         }
 
         [Fact]

@@ -418,6 +418,7 @@ namespace Weldefen.Coolendar2Api.Client
                 if (changes == null || changes.Any(p => p.TargetType == ChangeTargetType.PublicScheduleConfig))
                 {
                     PublicScheduleConfig = syncSet.PublicScheduleConfig;
+                    if (changes != null) announce(TagType.SchedulableItemFilterRelated, null);
                 }
             }
 

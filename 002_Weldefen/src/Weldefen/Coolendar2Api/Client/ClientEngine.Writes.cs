@@ -208,7 +208,7 @@ namespace Weldefen.Coolendar2Api.Client
         {
             SetConfigAsync(config, callback, ChangeTargetType.PublicScheduleConfig,
                 () => CallCore((core, key) => { core.SetPublicScheduleConfig(key, config); return true; }),
-                cache => { });
+                cache => OnStateChanged(TagType.SchedulableItemFilterRelated, null));
         }
 
         /// <summary>
