@@ -11,11 +11,11 @@ namespace Weldefen.Coolendar2InstallerApi.SourceLibrary
     {
         /// <summary>
         /// Starts the file through the shell, so an .msi runs under msiexec, and waits for it;
-        /// returns its exit code.
+        /// returns its exit code. The verb "runas" starts it elevated, after the user's consent.
         /// </summary>
-        public static int RunProcess(string fileName, string arguments, ProcessWindowStyle windowStyle = ProcessWindowStyle.Normal)
+        public static int RunProcess(string fileName, string arguments, ProcessWindowStyle windowStyle = ProcessWindowStyle.Normal, string verb = null)
         {
-            var startInfo = new ProcessStartInfo(fileName, arguments) { UseShellExecute = true, WindowStyle = windowStyle };
+            var startInfo = new ProcessStartInfo(fileName, arguments) { UseShellExecute = true, WindowStyle = windowStyle, Verb = verb };
             using (var process = Process.Start(startInfo))
             {
                 process.WaitForExit();
@@ -25,6 +25,8 @@ namespace Weldefen.Coolendar2InstallerApi.SourceLibrary
 
         /// <summary>
         /// Precompiles the assembly with the ngen of the OS bitness, as the MSI package chosen.
+        /// ngen install needs administrator rights, which the installer itself does not ask for,
+        /// so ngen alone starts elevated.
         /// </summary>
         public static int RunNGen(string assemblyFilePath)
         {
@@ -33,7 +35,7 @@ namespace Weldefen.Coolendar2InstallerApi.SourceLibrary
                 "Microsoft.NET",
                 Environment.Is64BitOperatingSystem ? "Framework64" : "Framework",
                 "v4.0.30319");
-            return RunProcess(Path.Combine(frameworkFolderPath, "ngen.exe"), string.Format("install \"{0}\"", assemblyFilePath), ProcessWindowStyle.Hidden);
+            return RunProcess(Path.Combine(frameworkFolderPath, "ngen.exe"), string.Format("install \"{0}\"", assemblyFilePath), ProcessWindowStyle.Hidden, "runas");
         }
 
         /// <summary>
