@@ -96,8 +96,9 @@ namespace Weldefen.Coolendar2.SourceLibrary
             {
                 if (!popup.IsOpen)
                     continue;
-                // A press on the popup's own target toggles it there; any other press closes it.
-                if (popup.PlacementTarget != null && source != null && IsDescendantOf(source, popup.PlacementTarget))
+                // A press inside the popup (in a nested dropdown too, whose root leads back through its
+                // popup) or on its own target, which toggles it there, keeps it; any other press closes it.
+                if (source != null && (IsDescendantOf(source, popup.Child) || popup.PlacementTarget != null && IsDescendantOf(source, popup.PlacementTarget)))
                     continue;
                 popup.IsOpen = false;
             }
