@@ -40,7 +40,6 @@ namespace Weldefen.Coolendar2.ViewModels
         private bool isCollated = true;
         private bool isAllPages = true;
         private string pageRangeText;
-        private int pageCount;
 
         public PrintPreviewWindowViewModel(Dispatcher dispatcher)
             : base(dispatcher)
@@ -238,10 +237,12 @@ namespace Weldefen.Coolendar2.ViewModels
             set { SetProperty(ref pageRangeText, value, "PageRangeText"); }
         }
 
+        /// <summary>
+        /// Read from the preview's pages, so it follows the preview when it paginates again.
+        /// </summary>
         public int PageCount
         {
-            get { return pageCount; }
-            private set { SetProperty(ref pageCount, value, "PageCount"); }
+            get { return IsListPrintMode ? ListScheduleListPrintPreviewViewModel.ListScheduleListPrintViewModels.Count : 1; }
         }
 
         /// <summary>
@@ -360,7 +361,6 @@ namespace Weldefen.Coolendar2.ViewModels
                         return;
                     }
 
-                    PageCount = IsListPrintMode ? ListScheduleListPrintPreviewViewModel.ListScheduleListPrintViewModels.Count : 1;
                     ContentViewState = ContentViewState.Normal;
 
                     if (autoCloseIfNoItem && !HasFilterSatisfiedItem())
@@ -431,7 +431,8 @@ namespace Weldefen.Coolendar2.ViewModels
 
         public bool CanPrint()
         {
-            return IsNormal && PageCount > 0;
+            // Only a complete preview: it paginates again by itself after a printer or filter change.
+            return IsNormal && PrintPreviewViewModel.IsNormal && PageCount > 0;
         }
 
         /// <summary>

@@ -692,10 +692,11 @@ namespace Weldefen.Coolendar2.ViewModels {
 
         /// <summary>
         /// Print preview is also blocked while the view is initiating or in error, not only while a
-        /// load is in progress.
+        /// load is in progress, and in Day mode, which has no print.
         /// </summary>
         public Boolean CanOpenPrintPreviewWindow() {
             return
+                !IsDayViewMode &&
                 App.Engine.GetIdentity() != null &&
                 App.Engine.ConnectionInfo.IsConnected &&
                 !IsInitiation && !IsInProgress && !IsError;
@@ -717,9 +718,9 @@ namespace Weldefen.Coolendar2.ViewModels {
                     break;
 
                 case ScheduleWindowViewMode.List:
-                    // List prints always use the List model's day counts, even when the Tile
-                    // layout is showing.
-                    App.OpenPrintPreviewWindowForListAsync(BaseDate, ListScheduleListViewModel.DayCountBeforeBaseDate, ListScheduleListViewModel.DayCountAfterBaseDate, SchedulableItemFilterButtonViewModel.SchedulableItemFilterViewModel);
+                    // The day counts of the layout that is shown (only that one is loaded).
+                    var shownListViewModel = IsTileListViewMode ? ListScheduleTileViewModel : ListScheduleListViewModel;
+                    App.OpenPrintPreviewWindowForListAsync(BaseDate, shownListViewModel.DayCountBeforeBaseDate, shownListViewModel.DayCountAfterBaseDate, SchedulableItemFilterButtonViewModel.SchedulableItemFilterViewModel);
 
                     break;
 
