@@ -53,7 +53,7 @@ namespace Weldefen.Coolendar2.ViewModels
 		public Boolean IsSelected
 		{
 			get { return isSelected; }
-			set { SetProperty(ref isSelected, value); }
+			set { SetProperty(ref isSelected, value, "IsSelected"); }
 		}
 
 

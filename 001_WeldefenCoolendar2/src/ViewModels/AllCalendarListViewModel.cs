@@ -81,7 +81,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
 			set
 			{
-				SetProperty(ref searchTarget, value);
+				SetProperty(ref searchTarget, value, "SearchTarget");
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
 			set
 			{
-				SetProperty(ref searchWords, value);
+				SetProperty(ref searchWords, value, "SearchWords");
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
 			set
 			{
-				SetProperty(ref isPageAvailable, value);
+				SetProperty(ref isPageAvailable, value, "IsPageAvailable");
 			}
 		}
 
