@@ -52,7 +52,7 @@ namespace FluidKit.Helpers.DragDrop
         /// </summary>
         private void UpdatePosition()
         {
-            var adornerLayer = Parent as AdornerLayer;
+            var adornerLayer = VisualParent as AdornerLayer;
             if (adornerLayer != null)
                 adornerLayer.Update(AdornedElement);
         }
