@@ -182,7 +182,7 @@ namespace Weldefen.Coolendar2.Controls
                 var endColumn = Math.Min(columns.Length, item.Column + item.ColumnSpan);
 
                 Place place = null;
-                // Candidates are tried column by column, top first, and the first one free in
+                // Candidates are tried column by column, top first, and the highest one free in
                 // every spanned column wins.
                 for (int i = item.Column; i < endColumn; i++)
                 {
@@ -202,14 +202,14 @@ namespace Weldefen.Coolendar2.Controls
                             }
                         }
 
-                        if (isAllPossible)
+                        if (isAllPossible && (place == null || possiblePlace.Y < place.Y))
                             place = possiblePlace;
 
-                        if (place != null)
+                        if (isAllPossible)
                             break;
                     }
 
-                    if (place != null)
+                    if (place != null && place.Y == 0)
                         break;
                 }
 
@@ -262,7 +262,7 @@ namespace Weldefen.Coolendar2.Controls
 
                 // An item's width is shared equally among its spanned columns; each column takes
                 // the widest share. Example: a 140-wide item spanning 2 columns needs 70 in each.
-                var itemWidth = item.DesiredSize.Width / item.ColumnSpan;
+                var itemWidth = item.DesiredSize.Width / Math.Min(item.ColumnSpan, ColumnCount - item.Column);
                 for (int i = item.Column; i < Math.Min(item.Column + item.ColumnSpan, ColumnCount); i++)
                 {
                     widths[i] = Math.Max(widths[i], itemWidth);
@@ -281,8 +281,8 @@ namespace Weldefen.Coolendar2.Controls
             {
                 if (column.Count > 0)
                 {
-                    // One unit is taken off the tallest column's bottom.
-                    maximumHeight = Math.Max(maximumHeight, column.Last().Bottom - 1);
+                    // The tallest column's bottom gives the height.
+                    maximumHeight = Math.Max(maximumHeight, column.Last().Bottom);
                 }
             }
 
@@ -312,7 +312,8 @@ namespace Weldefen.Coolendar2.Controls
                             continue;
 
                         // A span includes the separators it crosses: 3 columns of 100 give 302.
-                        var width = place.Item.ColumnSpan * columnWidth + (place.Item.ColumnSpan - 1) * SeparatorWidth;
+                        var span = Math.Min(place.Item.ColumnSpan, ColumnCount - place.Item.Column);
+                        var width = span * columnWidth + (span - 1) * SeparatorWidth;
                         arrangeAction(place.Item, new Rect(x, place.Y, width, place.Height));
                     }
                     else
