@@ -119,6 +119,10 @@ namespace Weldefen.Coolendar2.Controls
             for (int i = 0; i < box.Items.Count; ++i)
             {
                 OneByOneBoxItem item = (OneByOneBoxItem)box.ItemContainerGenerator.ContainerFromIndex(i);
+                if (item == null)
+                {
+                    continue;
+                }
                 box.SetVisibility(item, item.Visibility == Visibility.Visible);
             }
         }
@@ -359,7 +363,18 @@ namespace Weldefen.Coolendar2.Controls
 
         private void OneByOneBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            displayIndex = this.SelectedIndex;
+            // displayIndex counts only available items, so unavailable items before the
+            // selection are left out.
+            int availableIndex = 0;
+            for (int i = 0; i < this.SelectedIndex; ++i)
+            {
+                OneByOneBoxItem item = (OneByOneBoxItem)ItemContainerGenerator.ContainerFromIndex(i);
+                if (item != null && item.IsAvailable)
+                {
+                    availableIndex++;
+                }
+            }
+            displayIndex = availableIndex;
             AdjustDisplayDelayedAction.OverrideNRun(() => AdjustDisplay(true));
         }
 
