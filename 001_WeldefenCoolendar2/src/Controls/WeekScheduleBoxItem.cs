@@ -125,7 +125,7 @@ namespace Weldefen.Coolendar2.Controls
         private static readonly DependencyPropertyKey IsOverflowPropertyKey = DependencyProperty.RegisterReadOnly(
             "IsOverflow",
             typeof(bool),
-            typeof(WeekScheduleBoxDayNameItem),
+            typeof(WeekScheduleBoxDayItem),
             new FrameworkPropertyMetadata(false)
         );
         public static readonly DependencyProperty IsOverflowProperty = IsOverflowPropertyKey.DependencyProperty;
