@@ -226,6 +226,9 @@ namespace Weldefen.Coolendar2.ViewModels
             {
                 case "Type":
                 case "Date":
+                case "KeyDate":
+                case "IsAnniversary":
+                case "IsHoliday":
                 case "DisplayedStartDate":
                 case "IsAllDay":
                     {
