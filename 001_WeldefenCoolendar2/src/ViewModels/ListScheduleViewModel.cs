@@ -472,7 +472,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
         /// <summary>
         /// Returns a period whose EndDate is exclusive, one day past the last listed day. The time
-        /// of day of baseDate is kept. Example: base 10th, 2 before, 3 after gives Start = 8th and
+        /// of day of baseDate is dropped. Example: base 10th, 2 before, 3 after gives Start = 8th and
         /// End = 14th, which lists the 8th to the 13th (6 days). Negative counts throw.
         /// </summary>
         public static Period GetPeriod(DateTime baseDate, int dayCountBeforeBaseDate, int dayCountAfterBaseDate)
@@ -488,8 +488,8 @@ namespace Weldefen.Coolendar2.ViewModels
 
             return new Period(true)
             {
-                StartDate = baseDate.AddDays(-dayCountBeforeBaseDate),
-                EndDate = baseDate.AddDays(dayCountAfterBaseDate + 1),
+                StartDate = baseDate.Date.AddDays(-dayCountBeforeBaseDate),
+                EndDate = baseDate.Date.AddDays(dayCountAfterBaseDate + 1),
             };
         }
         
@@ -2447,9 +2447,9 @@ namespace Weldefen.Coolendar2.ViewModels
                             return;
                         }
 
-                        // Recomputed from the current properties when the data arrives, not from
-                        // the values captured at the start.
-                        Period period = GetPeriod(this.BaseDate, this.DayCountBeforeBaseDate, this.DayCountAfterBaseDate);
+                        // The range set by AdjustPeriod at the start, so the day groups match the
+                        // range the data was loaded for.
+                        Period period = this.Period;
 
                         ListScheduleGroupDescription groupDescription = (ListScheduleGroupDescription)this.SchedulableItemCollectionView.GroupDescriptions[0];
                         // Builds the day groups before items are added, so every entry falls into
@@ -2507,10 +2507,12 @@ namespace Weldefen.Coolendar2.ViewModels
                         // refuses while in Progress.
                         this.ContentViewState = ContentViewState.Normal;
 
-                        // A sync-period update came in while loading, so the fresh list may
-                        // already be out of date. The list loads again, without forceRefresh, and
-                        // the caller's callback is kept for the final result.
-                        if (this.isReloadRequiredByInProgressUpdate)
+                        // A sync-period update came in while loading, or the range properties
+                        // changed, so the fresh list may already be out of date. The list loads
+                        // again, without forceRefresh, and the caller's callback is kept for the
+                        // final result.
+                        if (this.isReloadRequiredByInProgressUpdate ||
+                            !period.Equals(GetPeriod(this.BaseDate, this.DayCountBeforeBaseDate, this.DayCountAfterBaseDate)))
                         {
                             this.LoadAsync(e2 => { if (callback != null) { callback(e2); } }, false);
                             return;
