@@ -635,9 +635,9 @@ namespace Weldefen.Coolendar2.ViewModels
                                                                    if(Enumerable.Any<SchedulableItemViewModel>(SchedulableItemViewModels,
                                                                                                                delegate(SchedulableItemViewModel p)
                                                                                                                {
-                                                                                                                   // A topic matches on its period plus the IsTopic
-                                                                                                                   // value compared with the tag's topic.
-                                                                                                                   return p is RemindBalloonTopicViewModel && ((RemindBalloonTopicViewModel)p).ActualPeriod.Equals(remindingTagTopic.Period) && ((RemindBalloonTopicViewModel)p).IsTopic.Equals(remindingTagTopic.Topic);
+                                                                                                                   // A topic matches on its period plus its topic
+                                                                                                                   // compared with the tag's topic.
+                                                                                                                   return p is RemindBalloonTopicViewModel && ((RemindBalloonTopicViewModel)p).ActualPeriod.Equals(remindingTagTopic.Period) && ((RemindBalloonTopicViewModel)p).Topic.Equals(remindingTagTopic.Topic);
                                                                                                                }))
                                                                    {
                                                                        continue;
