@@ -195,7 +195,8 @@ namespace Weldefen.Coolendar2.ViewModels
                     break;
                 case "Type":
                     this.displayedName = null;
-                    this.OnPropertyChanged(new[] { "DisplayedName" });
+                    this.displayedIsAllDay = null;
+                    this.OnPropertyChanged(new[] { "DisplayedName", "DisplayedIsAllDay" });
                     break;
             }
         }
