@@ -452,7 +452,7 @@ namespace Weldefen.Coolendar2.ViewModels
             }
             // With weekCount 1 this is always 0, so only the base week is shown whatever the
             // ratios are.
-            int weeksBeforeBase = (weekCount - 1) * ratioBeforeBase / (ratioBeforeBase + ratioAfterBase);
+            int weeksBeforeBase = weekCount == 1 || ratioBeforeBase == 0 ? 0 : (weekCount - 1) * ratioBeforeBase / (ratioBeforeBase + ratioAfterBase);
             // Subtracting DayOfWeek moves back to Sunday because DayOfWeek.Sunday is 0. The time
             // of day in baseDate is kept in both StartDate and EndDate.
             DateTime startDate = baseDate.AddDays(-(weeksBeforeBase * 7 + (int)baseDate.DayOfWeek));
