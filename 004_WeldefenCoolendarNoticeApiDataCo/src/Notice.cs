@@ -418,7 +418,7 @@ namespace Weldefen.CoolendarNoticeApi.DataContracts
 			// The placeholders are matched case-sensitively and every occurrence is replaced.
 			return (html)
 				.Replace("___NoticeTarget___", target.ToString())
-				.Replace("___DeviceId___", ToActualDeviceId(deviceId))
+				.Replace("___DeviceId___", System.Net.WebUtility.HtmlEncode(ToActualDeviceId(deviceId)))
 				.Replace("___NoticeKey___", noticeKey.ToString());
 		}
 	}
