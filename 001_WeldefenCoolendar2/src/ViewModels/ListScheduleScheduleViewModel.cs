@@ -225,8 +225,6 @@ namespace Weldefen.Coolendar2.ViewModels
         /// Invalidates cached display values whose inputs changed, then notifies their bindings.
         /// Each switch lists exactly the inputs of the values it clears. For example, the time text
         /// does not read the end date, so DisplayedEndDate is absent from the second switch.
-        /// IsAnniversary and IsHoliday are not listed, so the time text is not refreshed when they
-        /// change.
         /// </summary>
         private void ListScheduleScheduleViewModel_PropertyChanged(
             object sender
@@ -252,6 +250,8 @@ namespace Weldefen.Coolendar2.ViewModels
             switch (e.PropertyName)
             {
                 case "Date":
+                case "IsAnniversary":
+                case "IsHoliday":
                 case "DisplayedStartDate":
                 case "IsAllDay":
                     displayedTimeText = null;
