@@ -1,4 +1,4 @@
-// Stands in for the servers the client talks to (PROJECT.md decision 3): hosts Core.svc,
+// Stands in for the servers the client talks to: hosts Core.svc,
 // FileStorage.svc and the log, update and notice services on loopback, over one data store
 // seeded from the data file, and serves the update file at the update answer's download addresses.
 using System;
