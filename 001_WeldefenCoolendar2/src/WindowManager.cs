@@ -452,7 +452,7 @@ namespace Weldefen.Coolendar2
                 viewModel.IsAutoSignIn = (config.Ticket != null);
                 // The placeholder text only signals that a ticket is stored; the real password is
                 // not kept.
-                viewModel.Password = (viewModel.Ticket != "" ? "*********************" : "");
+                viewModel.Password = (viewModel.Ticket != "" ? SignInWindowViewModel.TicketPlaceholder : "");
                 viewModel.CloseRequested += (_, e) => WindowManager.CloseWindowAsync(window);
 
                 viewModel.EndInit();

@@ -410,11 +410,11 @@ namespace Weldefen.Coolendar2.Controls
 
                 calendarGrid.ColumnDefinitions.Clear();
 
-                for (int i = 0; i < 7; i++)
+                for (int i = 0; i < DayNameCount; i++)
                 {
                     calendarGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
 
-                    if (i != 6)
+                    if (i != DayNameCount - 1)
                     {
                         calendarGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1) });
                     }
@@ -425,7 +425,7 @@ namespace Weldefen.Coolendar2.Controls
                 // and a star-sized week row, 13 rows in total.
                 calendarGrid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
 
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < MaxWeekCount; i++)
                 {
                     calendarGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1) });
                     calendarGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });

@@ -130,7 +130,7 @@ namespace Weldefen.Coolendar2.ViewModels
 			get
 			{
 				// This is true once the list holds 100 or more items.
-				return CalendarViewModels.Count >= 100;
+				return CalendarViewModels.Count >= LargeEnoughBaseCount;
 			}
 		}
 

@@ -223,7 +223,7 @@ namespace Weldefen.Coolendar2.ViewModels
         public bool IsLargeEnough
         {
             // 100 is a plain count of list items, selected or not.
-            get { return this.RawFileLinkViewModels.Count >= 100; }
+            get { return this.RawFileLinkViewModels.Count >= LargeEnoughBaseCount; }
         }
 
         private ObservableCollection<AttachmentListItemViewModel>/*!*/ RawFileLinkViewModels

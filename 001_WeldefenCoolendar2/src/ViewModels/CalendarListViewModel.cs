@@ -121,7 +121,7 @@ namespace Weldefen.Coolendar2.ViewModels
             {
                 // With 100 or more items, IsLargeEnough becomes true. It is re-raised on every
                 // collection change.
-                return CalendarViewModels.Count >= 100;
+                return CalendarViewModels.Count >= LargeEnoughBaseCount;
             }
         }
 

@@ -99,7 +99,7 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             // This is true once 100 or more calendars are selected; it is raised again on every
             // collection change.
-            get { return SelectedCalendarViewModels.Count >= 100; }
+            get { return SelectedCalendarViewModels.Count >= LargeEnoughBaseCount; }
         }
 
         public ObservableCollection<CalendarViewModel> SelectedCalendarViewModels

@@ -140,10 +140,10 @@ namespace Weldefen.Coolendar2.ViewModels
             // A target key of -1 is the placeholder set for a link not yet stored
             // (NewKeyForFileInfoNFileLink), so it is exposed as null; a null targetKey passed to
             // InitializeForNew round-trips back to null here.
-            this.TargetKey = (fileLink.Key.Target.Key == -1 ? (Int32?)null : fileLink.Key.Target.Key);
+            this.TargetKey = (fileLink.Key.Target.Key == NewKeyForFileInfoNFileLink ? (Int32?)null : fileLink.Key.Target.Key);
             // Same rule for the file key: a FileInfo built from a name and size carries -1, which
             // surfaces as a null FileInfoKey.
-            this.FileInfoKey = (fileLink.Key.FileInfoKey == -1 ? (Int32?)null : fileLink.Key.FileInfoKey);
+            this.FileInfoKey = (fileLink.Key.FileInfoKey == NewKeyForFileInfoNFileLink ? (Int32?)null : fileLink.Key.FileInfoKey);
             this.OwnerKey = fileLink.OwnerKey;
             // Description is built from this.Size, which only Apply(FileInfo) sets, so the
             // FileInfo must be applied before the FileLink or the text shows the old or zero size.

@@ -203,7 +203,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// 十分であれば <c>true</c>、すこし少なければ <c>false</c> が
         /// 格納されています。
         /// </value>
-        public bool IsLargeEnough { get { return 100 <= this.FileInfoViewModels.Count; } }
+        public bool IsLargeEnough { get { return LargeEnoughBaseCount <= this.FileInfoViewModels.Count; } }
         #endregion
 
         #region -FileInfoViewModels

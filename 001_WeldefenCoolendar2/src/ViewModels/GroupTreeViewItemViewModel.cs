@@ -157,7 +157,7 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             // With -1 and cached server metadata at version 2.0.18 or lower, the parent key sent
             // is int.MaxValue. Without cached metadata, -1 is sent unchanged.
-            if (groupKey == -1)
+            if (groupKey == Authorizer.AllGroupKey)
             {
                 var cachedMetadata = App.Engine.GetCachedMetadata();
                 if (cachedMetadata != null && new Version(cachedMetadata.Version) <= new Version(2, 0, 18))

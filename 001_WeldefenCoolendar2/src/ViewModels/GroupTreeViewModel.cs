@@ -113,7 +113,7 @@ namespace Weldefen.Coolendar2.ViewModels
                 // -1 stands for the whole tree. With exactly one top-level group, that group's
                 // children are also loaded up front, to match the automatic expansion of a single
                 // top-level group in LoadAsync.
-                if (groupKey == -1)
+                if (groupKey == Coolendar2Api.DataContracts.Authorizer.AllGroupKey)
                 {
                     if (e.Result.Groups.Count == 1)
                     {
@@ -278,7 +278,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// Rebuilds the tree under HiddenRoot. It then selects either the "All" item or the group
         /// named by groupKey, expanding each ancestor on the way.
         /// </summary>
-        public void LoadAsync(int groupKey = -1, bool forceRefresh = false)
+        public void LoadAsync(int groupKey = Coolendar2Api.DataContracts.Authorizer.AllGroupKey, bool forceRefresh = false)
         {
             // Loading needs an identity and a live connection, and it does not start while a load
             // is already in progress.
@@ -311,7 +311,7 @@ namespace Weldefen.Coolendar2.ViewModels
                             // loaded, but its own LoadAsync is still called below.
                             HiddenRoot.GroupViewModels.Add(new GroupTreeViewItemViewModel(Dispatcher)
                                 {
-                                    Key = -1,
+                                    Key = Coolendar2Api.DataContracts.Authorizer.AllGroupKey,
                                     IsDummy = false,
                                     Name = Resources.N_AllGroup,
                                     IsChildrenLoaded = true,

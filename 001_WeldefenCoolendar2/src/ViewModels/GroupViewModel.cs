@@ -82,7 +82,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// </summary>
         public static bool IsAllGroupKey(int key)
         {
-            return key == -1;
+            return key == Authorizer.AllGroupKey;
         }
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// <summary>
         /// Defaults used until Apply copies the notice's preferred size.
         /// </summary>
-        private short preferredWidth = 400;
+        private short preferredWidth = Notice.DefaultPreferredWidth;
 
         public short PreferredHeight
         {
@@ -153,7 +153,7 @@ namespace Weldefen.Coolendar2.ViewModels
                 SetProperty<short>(ref preferredHeight, value, "PreferredHeight");
             }
         }
-        private short preferredHeight = 300;
+        private short preferredHeight = Notice.DefaultPreferredHeight;
 
         #endregion
 

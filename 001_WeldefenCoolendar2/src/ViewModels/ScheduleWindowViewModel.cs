@@ -178,8 +178,8 @@ namespace Weldefen.Coolendar2.ViewModels {
 
         // ViewMode
         private ScheduleWindowViewMode viewMode = ScheduleWindowViewMode.Week;
-        private int dayCount = 1;
-        private int weekCount = 2;
+        private int dayCount = PersistedData.DefaultDayCount;
+        private int weekCount = PersistedData.DefaultWeekCount;
         private DateTime baseDate = DateTime.Now.Date;
 
         // ListViewMode

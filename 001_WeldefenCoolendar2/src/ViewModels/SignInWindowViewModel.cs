@@ -17,7 +17,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// <summary>
         /// The text the password box shows while a saved ticket stands in for the password.
         /// </summary>
-        private const string TicketPlaceholder = "*********************";
+        internal const string TicketPlaceholder = "*********************";
 
         private string address = "";
         private string userId = "";

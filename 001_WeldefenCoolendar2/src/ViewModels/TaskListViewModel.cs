@@ -220,7 +220,7 @@ namespace Weldefen.Coolendar2.ViewModels
         {
             // 100 items or more counts as large. Replace and Move leave Count unchanged, which is
             // why they raise no change for this property.
-            get { return this.RawTaskViewModels.Count >= 100; }
+            get { return this.RawTaskViewModels.Count >= LargeEnoughBaseCount; }
         }
 
         private ObservableCollection<TaskListItemViewModel> RawTaskViewModels

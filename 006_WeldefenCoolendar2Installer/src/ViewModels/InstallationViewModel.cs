@@ -128,7 +128,7 @@ namespace Weldefen.Coolendar2.Installer.ViewModels {
             this.SetProgressTextNSleep (Resources.InstallationViewModel_S_Optimizing);
 
             try {
-                int exitCode = Helper.RunNGen (Path.Combine (installationPath, "Coolendar2.exe"));
+                int exitCode = Helper.RunNGen (Coolendar2Info.GetExeFilePath (installationPath));
                 if (exitCode != 0)
                     UIHelper.ShowError (string.Format (Resources.InstallationViewModel_S_FailedToOptimizeWithTheCause, string.Format ("ExitCode: {0}", exitCode)));
 
