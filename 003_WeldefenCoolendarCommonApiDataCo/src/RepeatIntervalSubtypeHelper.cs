@@ -149,7 +149,7 @@ namespace Weldefen.CoolendarCommonApi.DataContracts
             {
                 // Null stays null rather than becoming an empty string, so the string overload of
                 // ConvertFrom maps it back to null.
-                return (string)null;
+                return null;
             }
 
             return ConvertToString(value.Value);

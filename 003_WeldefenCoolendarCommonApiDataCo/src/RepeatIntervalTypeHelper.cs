@@ -133,7 +133,7 @@ namespace Weldefen.CoolendarCommonApi.DataContracts
             {
                 // Null is kept as null instead of an empty string, so it round-trips through
                 // ConvertFrom(string).
-                return (string)null;
+                return null;
             }
 
             return ConvertToString(value.Value);

@@ -26,7 +26,7 @@ namespace Weldefen.Coolendar2.Controls
             // Both inputs are already coerced, so the result is always a value returned by
             // ToPredefinedColor. It is called from both change callbacks, so changing either input
             // keeps the actual color in step.
-            ActualSelectedColor = (SelectedColor != null) ? SelectedColor.Value : (Color)DefaultColor;
+            ActualSelectedColor = (SelectedColor != null) ? SelectedColor.Value : DefaultColor;
         }
 
         public bool IsReadOnly

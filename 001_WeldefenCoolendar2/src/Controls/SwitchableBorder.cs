@@ -60,7 +60,7 @@ namespace Weldefen.Coolendar2.Controls
         {
             get
             {
-                return (object)GetValue(FirstDataContextProperty);
+                return GetValue(FirstDataContextProperty);
             }
 
             set

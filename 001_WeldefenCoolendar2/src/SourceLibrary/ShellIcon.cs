@@ -370,7 +370,7 @@ namespace Weldefen.Coolendar2.SourceLibrary
                     // guards its initialization.
                     lock (HExtraLargeIconImageListLock)
                     {
-                        hIcon = ImageList_GetIcon(HExtraLargeIconImageList, (int)shFileInfo.iIcon, ILD_TRANSPARENT);
+                        hIcon = ImageList_GetIcon(HExtraLargeIconImageList, shFileInfo.iIcon, ILD_TRANSPARENT);
                     }
 
                     if (hIcon == IntPtr.Zero)

@@ -142,7 +142,6 @@ namespace Weldefen.Coolendar2.ViewModels
         /// </summary>
         public override bool ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
         {
-            Action invoker = null;
             if (managerType == typeof(App.ActionIconChangedWeakEventManager))
             {
                 var actionIconChangedEventArgs = e as ActionIconChangedEventArgs;
@@ -154,14 +153,12 @@ namespace Weldefen.Coolendar2.ViewModels
             }
             else if (managerType == typeof(App.NoticeCountChangedWeakEventManager))
             {
-                if (invoker == null) invoker = () =>
+                this.BeginInvoke(new Action(() =>
                 {
                     // Rebuilt without a tag, so a connection recovery message already shown is
                     // replaced by the engine state or the notice count.
                     this.Action = GetActionString();
-                    return;
-                };
-                this.BeginInvoke(invoker, DispatcherPriority.Loaded);
+                }), DispatcherPriority.Loaded);
                 return true;
             }
             return base.ReceiveWeakEvent(managerType, sender, e);

@@ -870,7 +870,7 @@ namespace Weldefen.Coolendar2.ViewModels
                 // TargetType and TargetKey are set only after the items are added, so Update
                 // handlers compare against the target that was actually loaded.
                 this.BeginInvoke(delegate {
-                    var coreMetadata = App.Engine.GetCachedMetadata() as CoreMetadata;
+                    var coreMetadata = App.Engine.GetCachedMetadata();
 
                     this.ReadableMaxUploadableFileSize = coreMetadata != null ?
                         coreMetadata.MaxReceivedFileSize.ToReadableFileSize("#.#") : "?";

@@ -1018,18 +1018,12 @@ namespace Weldefen.Coolendar2.ViewModels
                 var itemViewModels = new List<CalendarListItemViewModel>();
                 foreach (var calendar in p.Result.Calendars)
                 {
-                    var dispatcher = this.Dispatcher;
-                    var standings = p.Result.Standings;
-                    var fileLinks = p.Result.FileLinks;
-                    var c = calendar;
-                    var userSettings = p.Result.CalendarUserSettings;
-                    var viewModel = CreateCalendarViewModel(
-                        dispatcher,
-                        standings,
-                        fileLinks,
-                        c,
-                        userSettings.FirstOrDefault(q => q.CalendarKey == calendar.Key));
-                    itemViewModels.Add(viewModel);
+                    itemViewModels.Add(CreateCalendarViewModel(
+                        this.Dispatcher,
+                        p.Result.Standings,
+                        p.Result.FileLinks,
+                        calendar,
+                        p.Result.CalendarUserSettings.FirstOrDefault(q => q.CalendarKey == calendar.Key)));
                 }
                 BeginInvoke(new Action(() =>
                 {

@@ -45,8 +45,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
             foreach (var viewModel in viewModels)
             {
-                var t = (ISelectableViewModel)viewModel;
-                t.IsSelected = true;
+                ((ISelectableViewModel)viewModel).IsSelected = true;
             }
         }
 

@@ -40,7 +40,7 @@ namespace Weldefen.Coolendar2.ViewModels
             // class.
             if (managerType == typeof(Weldefen.Coolendar2.App.ActionIconChangedWeakEventManager))
             {
-                var actionIconChangedEventArgs = (ActionIconChangedEventArgs)(object)e;
+                var actionIconChangedEventArgs = (ActionIconChangedEventArgs)e;
                 // The event may arrive on another thread, so the setter is marshalled through the
                 // dispatcher at Loaded priority.
                 BeginInvoke(new Action(() => ActionIcon = actionIconChangedEventArgs.Icon), DispatcherPriority.Loaded);

@@ -131,8 +131,7 @@ namespace Weldefen.Coolendar2.Views
                 }
 
                 // Data goes under FileLinkDragContext.Format only.
-                var d = new DataObject(FileLinkDragContext.Format, dragContext);
-                return d;
+                return new DataObject(FileLinkDragContext.Format, dragContext);
             }
         }
         #endregion

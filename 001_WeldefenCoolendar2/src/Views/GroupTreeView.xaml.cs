@@ -72,8 +72,7 @@ namespace Weldefen.Coolendar2.Views
 
                 plainDataObject = new CommunityItemDragContext(groupTreeItems);
 
-                DataObject dataObject = new DataObject(CommunityItemDragContext.Format, plainDataObject);
-                return dataObject;
+                return new DataObject(CommunityItemDragContext.Format, plainDataObject);
             }
 
             private CommunityItem draggedCommunityItem;

@@ -107,9 +107,7 @@ namespace Weldefen.Coolendar2.Views
                 }
 
                 SchedulableItemDragContext dragContext = new SchedulableItemDragContext(CoolendarCommonApi.Collections.EmptyArray<SchedulableItemDragContext.ScheduleInfo>.Value, tasks);
-                DataObject dataObject = new DataObject(SchedulableItemDragContext.Format, dragContext);
-
-                return dataObject;
+                return new DataObject(SchedulableItemDragContext.Format, dragContext);
             }
 
             private bool isDraggedItemSelected;

@@ -87,8 +87,7 @@ namespace Weldefen.Coolendar2.Views
                     plainDataObject = new CommunityItemDragContext(userListItems);
                 }
 
-                DataObject dataObject = new DataObject(CommunityItemDragContext.Format, plainDataObject);
-                return dataObject;
+                return new DataObject(CommunityItemDragContext.Format, plainDataObject);
             }
 
             private bool isDraggedItemSelected;

@@ -33,10 +33,7 @@ namespace Weldefen.Coolendar2.WcfServices
 
             Weldefen.Coolendar2.DataContracts.SignedInUser signedInUser = new Weldefen.Coolendar2.DataContracts.SignedInUser(
                 identity.ServiceUri, identity.Key, identity.Id, identity.Name);
-            Weldefen.Coolendar2.DataContracts.ControllerMetadata metadata =
-                new Weldefen.Coolendar2.DataContracts.ControllerMetadata(signedInUser);
-
-            return metadata;
+            return new Weldefen.Coolendar2.DataContracts.ControllerMetadata(signedInUser);
         }
 
         public void SignInAsync(string address, string userId, string password, bool? isSecure, bool noSessionStartingWindow)

@@ -256,7 +256,7 @@ namespace Weldefen.Coolendar2.Windows
         /// </summary>
         public static void AdjustCommunityItemSelectorPopup(Popup communityItemSelectorPopup, PlacementMode placementMode, FrameworkElement placementTarget)
         {
-            communityItemSelectorPopup.PlacementTarget = (UIElement)placementTarget;
+            communityItemSelectorPopup.PlacementTarget = placementTarget;
             communityItemSelectorPopup.Placement = placementMode;
             communityItemSelectorPopup.Width = placementTarget.ActualWidth;
             if (communityItemSelectorPopup.Width < 610)

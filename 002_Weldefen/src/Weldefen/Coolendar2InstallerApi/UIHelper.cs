@@ -32,7 +32,7 @@ namespace Weldefen.Coolendar2InstallerApi
             if (application == null)
                 return MessageBox.Show(message, "", button, image, defaultResult);
 
-            return (MessageBoxResult)application.Dispatcher.Invoke(new Func<MessageBoxResult>(() =>
+            return application.Dispatcher.Invoke(new Func<MessageBoxResult>(() =>
             {
                 var owner = application.MainWindow;
                 return owner != null
