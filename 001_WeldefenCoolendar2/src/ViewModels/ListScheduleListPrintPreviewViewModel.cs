@@ -350,7 +350,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
                             #endregion
 
-                            #region Step 3: Calculate pagination.
+                            #region Calculate pagination.
 
                             // Pagination adds one item at a time, measures the page, and yields to
                             // the dispatcher at ContextIdle between items so the UI stays

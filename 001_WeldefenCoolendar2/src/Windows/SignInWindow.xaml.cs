@@ -100,8 +100,8 @@ namespace Weldefen.Coolendar2.Windows
             }
         }
 
-        // Bug#167955, When I canceled the dialog once, I can't open the SignInWindow, because it's in the invalidate condition.
-        // Solutions: Make the viewmodel valid in LostKeyboardFocus, before loosing the keyboardfocus, the viewmodel can't be valid
+        // When the dialog was canceled once, the SignInWindow could not be opened again, because it was left invalid.
+        // So the viewmodel is made valid in LostKeyboardFocus: before the keyboard focus is lost, the viewmodel can't be valid.
         private void addressTextBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             // The box is rewritten from the view model's Address in normalized form, not from its
