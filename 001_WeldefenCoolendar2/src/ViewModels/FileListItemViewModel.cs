@@ -117,35 +117,34 @@ namespace Weldefen.Coolendar2.ViewModels
             // Exactly one link remains here; its target is fetched so the text can name the linked
             // item.
             var fileLink = RelatedFileLinks[0];
-            var key = fileLink.Key.Target.Key;
-            var idStrings = new[] { key };
+            var targetKeys = new[] { fileLink.Key.Target.Key };
             switch (fileLink.Key.Target.Type)
             {
                 case Weldefen.Coolendar2Api.DataContracts.FileLinkTargetType.Calendar:
                     // The result callback is marshalled back to the dispatcher before touching the
                     // bound property; on failure the error message is shown instead.
-                    App.Engine.GetCalendarByKeyAsync(idStrings, e => BeginInvoke(new Action(() =>
+                    App.Engine.GetCalendarByKeyAsync(targetKeys, e => BeginInvoke(new Action(() =>
                         this.RelationDescription = e.IsSuccess
                             ? FileLinkHelper.FileLinkToString(fileLink, e.Result, EmptyArray<Schedule>.Value, EmptyArray<Task>.Value, EmptyArray<Folder>.Value)
                             : e.Error.Message), DispatcherPriority.Loaded), false);
                     break;
 
                 case Weldefen.Coolendar2Api.DataContracts.FileLinkTargetType.Schedule:
-                    App.Engine.GetScheduleByKeyAsync(idStrings, e => BeginInvoke(new Action(() =>
+                    App.Engine.GetScheduleByKeyAsync(targetKeys, e => BeginInvoke(new Action(() =>
                         this.RelationDescription = e.IsSuccess
                             ? FileLinkHelper.FileLinkToString(fileLink, EmptyArray<Calendar>.Value, e.Result, EmptyArray<Task>.Value, EmptyArray<Folder>.Value)
                             : e.Error.Message), DispatcherPriority.Loaded), false);
                     break;
 
                 case Weldefen.Coolendar2Api.DataContracts.FileLinkTargetType.Task:
-                    App.Engine.GetTaskByKeyAsync(idStrings, e => BeginInvoke(new Action(() =>
+                    App.Engine.GetTaskByKeyAsync(targetKeys, e => BeginInvoke(new Action(() =>
                         this.RelationDescription = e.IsSuccess
                             ? FileLinkHelper.FileLinkToString(fileLink, EmptyArray<Calendar>.Value, EmptyArray<Schedule>.Value, e.Result, EmptyArray<Folder>.Value)
                             : e.Error.Message), DispatcherPriority.Loaded), false);
                     break;
 
                 case Weldefen.Coolendar2Api.DataContracts.FileLinkTargetType.Folder:
-                    App.Engine.GetFolderByKeyAsync(idStrings, e => BeginInvoke(new Action(() =>
+                    App.Engine.GetFolderByKeyAsync(targetKeys, e => BeginInvoke(new Action(() =>
                         this.RelationDescription = e.IsSuccess
                             ? FileLinkHelper.FileLinkToString(fileLink, EmptyArray<Calendar>.Value, EmptyArray<Schedule>.Value, EmptyArray<Task>.Value, e.Result)
                             : e.Error.Message), DispatcherPriority.Loaded), false);

@@ -626,9 +626,9 @@ namespace Weldefen.Coolendar2.ViewModels
             if (!this.CanSaveFileInfo(targets, isAutoRun)) return;
             // This counts the targets that are not uploaded. After the user confirms, those
             // targets are skipped and only the uploaded ones are downloaded.
-            var uploadCount = targets.Count(p => !p.IsUploaded);
-            if (0 < uploadCount &&
-                UIHelper.AskOkCancel(string.Format(Resources.S_TheNItemCanNotBeSavedBecauseNotUploaded_ContinueQ, uploadCount)) !=
+            var notUploadedCount = targets.Count(p => !p.IsUploaded);
+            if (0 < notUploadedCount &&
+                UIHelper.AskOkCancel(string.Format(Resources.S_TheNItemCanNotBeSavedBecauseNotUploaded_ContinueQ, notUploadedCount)) !=
                 MessageBoxResult.OK) return;
             var targets_ = targets.Where(p => p.IsUploaded).ToArray();
             var requests = new List<UploadDownloadRequest>(targets_.Length);

@@ -117,9 +117,9 @@ namespace Weldefen.Coolendar2.ViewModels
                 {
                     if (e.Result.Groups.Count == 1)
                     {
-                        int entryCookie = e.Result.Groups[0].Group.Key;
+                        int topLevelGroupKey = e.Result.Groups[0].Group.Key;
 
-                        GroupTreeViewItemViewModel.LoadAsync(entryCookie, e2 =>
+                        GroupTreeViewItemViewModel.LoadAsync(topLevelGroupKey, e2 =>
                         {
                             if (!CheckAsyncEndedEventArgs(e2, callback))
                             {

@@ -28,7 +28,7 @@ namespace Weldefen.Coolendar2.ViewModels
 
             this.orientedPageMediaSize = orientedPageMediaSize;
             this.orientedPageMediaPadding = orientedPageMediaPadding;
-            orientedContentBox = ViewModels.PrintPreviewViewModel.GetContextBox(orientedPageMediaSize, orientedPageMediaPadding);
+            orientedContentBox = ViewModels.PrintPreviewViewModel.GetContentBox(orientedPageMediaSize, orientedPageMediaPadding);
 
             // Count() is called before the loop, so the sequence is enumerated twice and must give
             // the same items both times. An empty sequence yields zero pages.

@@ -65,7 +65,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// The content box is the page with its padding removed. Its width or height is negative if
         /// the padding is larger than the page.
         /// </summary>
-        public static Rect GetContextBox(Size pageMediaSize, Thickness pageMediaPadding)
+        public static Rect GetContentBox(Size pageMediaSize, Thickness pageMediaPadding)
         {
             return new Rect(
                 pageMediaPadding.Left,

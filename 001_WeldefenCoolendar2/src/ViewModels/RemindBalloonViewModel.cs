@@ -504,7 +504,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// <summary>
         /// Appending needs a signed-in identity and a live connection.
         /// </summary>
-        public bool CanAppendsync(bool forceRefresh = false)
+        public bool CanAppendAsync(bool forceRefresh = false)
         {
             return App.Engine.GetIdentity() != null && App.Engine.ConnectionInfo.IsConnected;
         }
@@ -515,7 +515,7 @@ namespace Weldefen.Coolendar2.ViewModels
         /// </summary>
         public void AppendAsync(RemindingTag remindingTag, Action<AsyncEndedEventArgs<LoadDataResult>> callback = null, bool forceRefresh = false)
         {
-            if(!CanAppendsync(forceRefresh))
+            if(!CanAppendAsync(forceRefresh))
             {
                 return;
             }

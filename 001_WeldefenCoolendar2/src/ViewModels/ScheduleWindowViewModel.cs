@@ -687,7 +687,7 @@ namespace Weldefen.Coolendar2.ViewModels {
             if (!CanOpenScheduleEditorWindow())
                 return;
 
-            App.OpenScheduleEditorWindowAsync(/* userName */ (String)null, null);
+            App.OpenScheduleEditorWindowAsync(/* scheduleName */ (String)null, null);
         }
 
         /// <summary>
@@ -754,8 +754,8 @@ namespace Weldefen.Coolendar2.ViewModels {
                 case ScheduleWindowViewMode.Week:
                     // Moves by whole weeks: WeekCountForMove if set, otherwise the shown
                     // WeekCount. Example: WeekCount 2 moves by 14 days.
-                    var weekCount = displayConfig != null && displayConfig.WeekCountForMove != null ? displayConfig.WeekCountForMove.Value * 7 : this.WeekCount * 7;
-                    BaseDate = BaseDate.AddDays(isNext ? weekCount : -weekCount);
+                    var daysToMove = displayConfig != null && displayConfig.WeekCountForMove != null ? displayConfig.WeekCountForMove.Value * 7 : this.WeekCount * 7;
+                    BaseDate = BaseDate.AddDays(isNext ? daysToMove : -daysToMove);
 
                     break;
 

@@ -529,12 +529,12 @@ namespace Weldefen.Coolendar2.ViewModels
         private static TaskListItemViewModel CreateTaskViewModel(Dispatcher dispatcher, IList<FileLink> fileLinks, Task task)
         {
             TaskListItemViewModel taskViewModel = new TaskListItemViewModel(dispatcher, task);
-            IEnumerable<FileLink> x = fileLinks.Where(
+            IEnumerable<FileLink> attachedFileLinks = fileLinks.Where(
                 (fileLink) => (fileLink.Key.Target.Type == FileLinkTargetType.Task) && (fileLink.Key.Target.Key == task.Key));
 
-            foreach (FileLink y in x)
+            foreach (FileLink fileLink in attachedFileLinks)
             {
-                taskViewModel.AttachedFileLinks.Add(y);
+                taskViewModel.AttachedFileLinks.Add(fileLink);
             }
             
             return taskViewModel;
@@ -1362,9 +1362,9 @@ namespace Weldefen.Coolendar2.ViewModels
                     }
                     else if (tagType == TagType.FileLinkDeletedByFileInfoKey)
                     {
-                        var fileLinkDeletedTag = (FileLinkDeletedByFileInfoKeyTag)tag;
+                        var fileLinkDeletedByFileInfoKeyTag = (FileLinkDeletedByFileInfoKeyTag)tag;
 
-                        this.ApplyDeletedFileLinkByFileInfoKey(fileLinkDeletedTag.FileInfoKey);
+                        this.ApplyDeletedFileLinkByFileInfoKey(fileLinkDeletedByFileInfoKeyTag.FileInfoKey);
 
                         return;
                     }

@@ -68,11 +68,10 @@ namespace Weldefen.Coolendar2.ViewModels
             {
                 int periodDayDifference = (int)(date - viewStartDate).TotalDays;
                 bool isLastDay = date == endDate.AddDays(-1);
-                // Remainder 6 is the last column of a row, so despite its name this flag closes
-                // the current bar.
-                bool isStartDayOfWeek = periodDayDifference % 7 == 6;
+                // Remainder 6 is the last column of a row, which closes the current bar.
+                bool isLastColumnOfRow = periodDayDifference % 7 == 6;
 
-                if (isStartDayOfWeek || isLastDay)
+                if (isLastColumnOfRow || isLastDay)
                 {
                     int column = (weekCount == periodDayDifference / 7) ? lastWeekdayCount : 0;
                     int columnSpan = (periodDayDifference % 7) - column + 1;
@@ -82,7 +81,7 @@ namespace Weldefen.Coolendar2.ViewModels
                     bool isLeftConnected = periodStartDate < startDate || !(weekCount == periodDayDifference / 7);
                     // The bar is right connected when the period runs past the view, or when this
                     // row ends but days remain.
-                    bool isRightConnected = !(periodEndDate <= endDate) || (isStartDayOfWeek && !isLastDay);
+                    bool isRightConnected = !(periodEndDate <= endDate) || (isLastColumnOfRow && !isLastDay);
 
                     weekSchedulePlaces.Add(new WeekSchedulePlace(column, columnSpan, periodDayDifference / 7, isLeftConnected, isRightConnected));
                 }

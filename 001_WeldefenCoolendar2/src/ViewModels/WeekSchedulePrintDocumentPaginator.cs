@@ -30,7 +30,7 @@ namespace Weldefen.Coolendar2.ViewModels
             this.orientedPageMediaPadding = orientedPageMediaPadding;
             // The content box is the page minus its padding, for example a 794×1123 page with
             // padding 10 gives a box of 774×1103 at (10,10).
-            orientedContentBox = ViewModels.PrintPreviewViewModel.GetContextBox(orientedPageMediaSize, orientedPageMediaPadding);
+            orientedContentBox = ViewModels.PrintPreviewViewModel.GetContentBox(orientedPageMediaSize, orientedPageMediaPadding);
 
             // The view is built, measured and arranged once, here, so GetPage returns the same
             // laid-out visual each time it is called.

@@ -117,7 +117,7 @@ namespace Weldefen.Coolendar2.Views
 		/// </summary>
 		private Int32 mouseDownedWeekScheduleDayViewModelIndex = -1;
 
-		private WeekScheduleDayViewModel isSingleSelectedReMouseDownedDayViewModel;
+		private WeekScheduleDayViewModel singleSelectedReMouseDownedDayViewModel;
 
 		private void WeekScheduleBox_MouseLeftButtonDown(Object sender, MouseButtonEventArgs e)
 		{
@@ -141,7 +141,7 @@ namespace Weldefen.Coolendar2.Views
 			if (weekScheduleDayViewModels.Count(p => p.IsSelected) == 1 && weekScheduleDayViewModel.IsSelected)
 			{
 				// 바로 아래 Count 로 체크하지 않는건 ReMouseDown 의 경우 Count 를 수정해주지 않아도 되기 때문...
-				this.isSingleSelectedReMouseDownedDayViewModel = weekScheduleDayViewModel;
+				this.singleSelectedReMouseDownedDayViewModel = weekScheduleDayViewModel;
 			}
 
 			// 선택된 일자를 모두 선택 해제하고
@@ -272,14 +272,14 @@ namespace Weldefen.Coolendar2.Views
 			var weekScheduleBox = (WeekScheduleBox)sender;
 
 			// Single Selection 상태에서 Mouse Down 된 항목을 포함한 선택 해제...
-			if (this.isSingleSelectedReMouseDownedDayViewModel != null)
+			if (this.singleSelectedReMouseDownedDayViewModel != null)
 			{
-				if (this.isSingleSelectedReMouseDownedDayViewModel == WeekScheduleView.FindWeekScheduleDayViewModelFromMousePointer(weekScheduleBox))
+				if (this.singleSelectedReMouseDownedDayViewModel == WeekScheduleView.FindWeekScheduleDayViewModelFromMousePointer(weekScheduleBox))
 				{
-					this.isSingleSelectedReMouseDownedDayViewModel.IsSelected = false;
+					this.singleSelectedReMouseDownedDayViewModel.IsSelected = false;
 				}
 
-				this.isSingleSelectedReMouseDownedDayViewModel = null;
+				this.singleSelectedReMouseDownedDayViewModel = null;
 			}
 
 			this.mouseDownedWeekScheduleDayViewModelIndex = -1;
@@ -625,19 +625,18 @@ namespace Weldefen.Coolendar2.Views
 					tasksToBeMoved = Weldefen.CoolendarCommonApi.Collections.EmptyArray<Task>.Value;
 				}
 
-				// Despite the name, this counts the schedules the user CAN edit; the difference
-				// from the total is the number that will be left out.
-				var readOnlySchedulesLength = scheduleInfosToBeMoved.Count(p => Authorizer.CanEditSchedule(identity, p.Schedule));
+				// The difference from the total is the number of schedules that will be left out.
+				var editableScheduleCount = scheduleInfosToBeMoved.Count(p => Authorizer.CanEditSchedule(identity, p.Schedule));
 				// Nothing editable and no tasks to move means there is nothing to send, so the
 				// user only sees the authority error.
-				if ((readOnlySchedulesLength == 0) && !tasksToBeMoved.Any())
+				if ((editableScheduleCount == 0) && !tasksToBeMoved.Any())
 				{
 					UIHelper.ShowError(Weldefen.Coolendar2.Properties.Resources.S_NoAuthority);
 					return false;
 				}
-				else if (scheduleInfosToBeMoved.Count != readOnlySchedulesLength)
+				else if (scheduleInfosToBeMoved.Count != editableScheduleCount)
 				{
-					if (UIHelper.AskOkCancel(String.Format(Weldefen.Coolendar2.Properties.Resources.S_AskContinueExceptTheNItemBecauseNoEditAuthority, scheduleInfosToBeMoved.Count - readOnlySchedulesLength), MessageBoxResult.OK) != MessageBoxResult.OK)
+					if (UIHelper.AskOkCancel(String.Format(Weldefen.Coolendar2.Properties.Resources.S_AskContinueExceptTheNItemBecauseNoEditAuthority, scheduleInfosToBeMoved.Count - editableScheduleCount), MessageBoxResult.OK) != MessageBoxResult.OK)
 					{
 						return false;
 					}
@@ -655,7 +654,7 @@ namespace Weldefen.Coolendar2.Views
 
 				// True moves the whole repeat series; false (the user answered No) detaches only
 				// the dragged occurrence and leaves the rest in place.
-				var moveType = true;
+				var moveRepeatInfo = true;
 				if (scheduleInfosToBeMoved.Any(p => p.Schedule.Repeat != null))
 				{
 					var result = UIHelper.AskYesNoCancel(Weldefen.Coolendar2.Properties.Resources.S_AskMoveRepeatedSchedule, MessageBoxResult.Cancel);
@@ -664,7 +663,7 @@ namespace Weldefen.Coolendar2.Views
 						return false;
 					}
 
-					moveType = (result == MessageBoxResult.Yes);
+					moveRepeatInfo = (result == MessageBoxResult.Yes);
 				}
 
 				if (targetIsAnniversary)
@@ -702,11 +701,11 @@ namespace Weldefen.Coolendar2.Views
 						var timeSpan = targetDate - scheduleInfo.Schedule.LocalStartDate.Date;
 						if (scheduleInfo.Schedule.Repeat != null)
 						{
-							if (!moveType)
+							if (!moveRepeatInfo)
 							{
 								// 특정 시점에 대한 수정이므로 해당 시점에 대한 처리를 수행함
-								var repeatRate = scheduleInfo.Schedule.IndexOfExpandedRepeat(scheduleInfo.ActualPeriod);
-								if (repeatRate == -1)
+								var expandedPeriodIndex = scheduleInfo.Schedule.IndexOfExpandedRepeat(scheduleInfo.ActualPeriod);
+								if (expandedPeriodIndex == -1)
 								{
 									UIHelper.ShowError(String.Format(Weldefen.Coolendar2.Properties.Resources.S_ThePeriodOfTheScheduleIsNotValid, scheduleInfo.Schedule.Name, scheduleInfo.ActualPeriod.StartDate.Value.ToString("f") + "~" + scheduleInfo.ActualPeriod.EndDate.Value.ToString("f")));
 									return false;
@@ -723,9 +722,9 @@ namespace Weldefen.Coolendar2.Views
 								}
 
 								// The same occurrence is not added twice to the exception list.
-								if (!exceptionSchedule.Repeat.Exceptions.Contains(repeatRate))
+								if (!exceptionSchedule.Repeat.Exceptions.Contains(expandedPeriodIndex))
 								{
-									exceptionSchedule.Repeat.Exceptions = exceptionSchedule.Repeat.Exceptions.Concat(new Int32[] { repeatRate }).ToArray();
+									exceptionSchedule.Repeat.Exceptions = exceptionSchedule.Repeat.Exceptions.Concat(new Int32[] { expandedPeriodIndex }).ToArray();
 								}
 
 								// Exception 된 Schedule 을 만들어 주고

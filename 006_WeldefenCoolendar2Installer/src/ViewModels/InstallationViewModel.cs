@@ -74,18 +74,18 @@ namespace Weldefen.Coolendar2.Installer.ViewModels {
 
             // Only the first file whose suffix matches the OS bitness is used; any other matches
             // are ignored.
-            string exeFilePath = null;
+            string msiFilePath = null;
             foreach (var file in Directory.GetFiles ("MSI")) {
                 if (file.EndsWith (Environment.Is64BitOperatingSystem ? ".x64.msi" : ".x86.msi", StringComparison.OrdinalIgnoreCase)) {
-                    exeFilePath = file;
+                    msiFilePath = file;
                     break;
                 }
             }
-            if (exeFilePath == null)
+            if (msiFilePath == null)
                 throw new InvalidOperationException (Resources.S_Coolendar2MsiDoesNotExist);
 
             // Install
-            int exitCode = Helper.RunProcess (exeFilePath, string.Format ("APPLICATIONROOTDIRECTORY=\"{0}\"", installationPath));
+            int exitCode = Helper.RunProcess (msiFilePath, string.Format ("APPLICATIONROOTDIRECTORY=\"{0}\"", installationPath));
             // Any nonzero exit code from the package counts as a failure and aborts the remaining
             // steps.
             if (exitCode != 0)

@@ -101,7 +101,7 @@ namespace Weldefen.Coolendar2
                 {
                     // This collects the processes that are kept: same session and not this
                     // process.
-                    var otherSessionProcesses = new List<Process>();
+                    var sameSessionProcesses = new List<Process>();
                     foreach (var item in processes)
                     {
                         if (item.SessionId != currentProcess.SessionId || item.Id == currentProcess.Id)
@@ -112,10 +112,10 @@ namespace Weldefen.Coolendar2
                         }
                         else
                         {
-                            otherSessionProcesses.Add(item);
+                            sameSessionProcesses.Add(item);
                         }
                     }
-                    processes = otherSessionProcesses;
+                    processes = sameSessionProcesses;
                 }
                 // The caller owns the returned Process objects and must dispose them, directly or
                 // through Coolendar2Process.Dispose.

@@ -63,8 +63,8 @@ namespace Weldefen.Coolendar2Api.DataContracts
 
             // The secure path is the file name plus "/s", the plain one is the bare file name. For
             // Core this gives "Core.svc/s" and "Core.svc".
-            string canonicalAddressPath = KnownWcfServiceHostHelper.ConvertToRelativePath(serviceHost, true);
-            string nonCanonicalAddressPath = KnownWcfServiceHostHelper.ConvertToRelativePath(serviceHost, false);
+            string securePath = KnownWcfServiceHostHelper.ConvertToRelativePath(serviceHost, true);
+            string plainPath = KnownWcfServiceHostHelper.ConvertToRelativePath(serviceHost, false);
 
             string[] canonicalAddresses;
 
@@ -75,8 +75,8 @@ namespace Weldefen.Coolendar2Api.DataContracts
                 // default path or port is added, so the address must carry its own path.
                 canonicalAddresses = new[]
                 {
-                    HttpsPrefix + address + "/" + canonicalAddressPath,
-                    HttpPrefix + address + "/" + nonCanonicalAddressPath,
+                    HttpsPrefix + address + "/" + securePath,
+                    HttpPrefix + address + "/" + plainPath,
                 };
             }
             // Host with port
@@ -85,8 +85,8 @@ namespace Weldefen.Coolendar2Api.DataContracts
                 // Host and port are taken as given, and only the default service path is added.
                 canonicalAddresses = new[]
                 {
-                    HttpsPrefix + address + DefaultServicePath + "/" + canonicalAddressPath,
-                    HttpPrefix + address + DefaultServicePath + "/" + nonCanonicalAddressPath,
+                    HttpsPrefix + address + DefaultServicePath + "/" + securePath,
+                    HttpPrefix + address + DefaultServicePath + "/" + plainPath,
                 };
             }
             // Host only
@@ -94,12 +94,12 @@ namespace Weldefen.Coolendar2Api.DataContracts
             {
                 canonicalAddresses = new[]
                 {
-                    HttpsPrefix + address + DefaultServicePath + "/" + canonicalAddressPath,
-                    HttpsPrefix + address + ":" + WinServiceHttpsPort + DefaultServicePath + "/" + canonicalAddressPath,
-                    HttpsPrefix + address + ":" + WinServiceForCoolMessengerHttpsPort + DefaultServicePath + "/" + canonicalAddressPath,
-                    HttpPrefix + address + DefaultServicePath + "/" + nonCanonicalAddressPath,
-                    HttpPrefix + address + ":" + WinServiceHttpPort + DefaultServicePath + "/" + nonCanonicalAddressPath,
-                    HttpPrefix + address + ":" + WinServiceForCoolMessengerHttpPort + DefaultServicePath + "/" + nonCanonicalAddressPath,
+                    HttpsPrefix + address + DefaultServicePath + "/" + securePath,
+                    HttpsPrefix + address + ":" + WinServiceHttpsPort + DefaultServicePath + "/" + securePath,
+                    HttpsPrefix + address + ":" + WinServiceForCoolMessengerHttpsPort + DefaultServicePath + "/" + securePath,
+                    HttpPrefix + address + DefaultServicePath + "/" + plainPath,
+                    HttpPrefix + address + ":" + WinServiceHttpPort + DefaultServicePath + "/" + plainPath,
+                    HttpPrefix + address + ":" + WinServiceForCoolMessengerHttpPort + DefaultServicePath + "/" + plainPath,
                 };
             }
 
