@@ -86,7 +86,7 @@ namespace Weldefen.Coolendar2
 
         private static CoreClient CreateCoreClient()
         {
-            var address = Environment.GetEnvironmentVariable("COOLENDAR2_NOTICE_ADDRESS") ?? "http://notice-service.example/coolendar/Core.svc";
+            var address = Environment.GetEnvironmentVariable("COOLENDAR2_NOTICE_ADDRESS") ?? "https://notice-service.example/coolendar/Core.svc";
             var binding = new BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 };
             if (address.StartsWith(Uri.UriSchemeHttps + ":", StringComparison.OrdinalIgnoreCase))
                 binding.Security.Mode = BasicHttpSecurityMode.Transport;

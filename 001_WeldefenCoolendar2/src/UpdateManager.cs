@@ -42,7 +42,11 @@ namespace Weldefen.Coolendar2
 
                 try
                 {
-                    WcfProxies.Coolendar2Update.CoreClient client = new WcfProxies.Coolendar2Update.CoreClient(new System.ServiceModel.BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 }, new System.ServiceModel.EndpointAddress(Environment.GetEnvironmentVariable("COOLENDAR2_UPDATE_ADDRESS") ?? "http://update-service.example/coolendar2/core.svc"));
+                    var address = Environment.GetEnvironmentVariable("COOLENDAR2_UPDATE_ADDRESS") ?? "https://update-service.example/coolendar2/core.svc";
+                    var binding = new System.ServiceModel.BasicHttpBinding() { MaxReceivedMessageSize = 1024 * 1024 };
+                    if (address.StartsWith(Uri.UriSchemeHttps + ":", StringComparison.OrdinalIgnoreCase))
+                        binding.Security.Mode = System.ServiceModel.BasicHttpSecurityMode.Transport;
+                    WcfProxies.Coolendar2Update.CoreClient client = new WcfProxies.Coolendar2Update.CoreClient(binding, new System.ServiceModel.EndpointAddress(address));
                     var data = client.GetWinClientInfo2(System.Threading.Thread.CurrentThread.CurrentUICulture.ToString(), Environment.Is64BitOperatingSystem ? WcfProxies.Coolendar2Update.Platform.Win64 : WcfProxies.Coolendar2Update.Platform.Win32, this.isActive);
                     client.Close();
 

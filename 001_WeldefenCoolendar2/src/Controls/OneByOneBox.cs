@@ -290,6 +290,14 @@ namespace Weldefen.Coolendar2.Controls
             return item is OneByOneBoxItem;
         }
 
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            OneByOneBoxItem container = (OneByOneBoxItem)element;
+            container.IsAvailableChanged -= item_IsAvailableChanged;
+            container.IsAvailableChanged += item_IsAvailableChanged;
+        }
+
         #endregion
 
         #region Methods
@@ -321,12 +329,14 @@ namespace Weldefen.Coolendar2.Controls
                 case NotifyCollectionChangedAction.Remove:
                 case NotifyCollectionChangedAction.Replace:
                 case NotifyCollectionChangedAction.Reset:
-                    // Only newly added items need the availability handler.
+                    // Only newly added items need the availability handler. A container that is
+                    // not generated yet gets it in PrepareContainerForItemOverride.
                     if (e.NewItems != null)
                     {
                         for (int i = 0; i < e.NewItems.Count; ++i)
                         {
                             OneByOneBoxItem item = (OneByOneBoxItem)ItemContainerGenerator.ContainerFromItem(e.NewItems[i]);
+                            if (item == null) continue;
                             item.IsAvailableChanged -= item_IsAvailableChanged;
                             item.IsAvailableChanged += item_IsAvailableChanged;
                         }

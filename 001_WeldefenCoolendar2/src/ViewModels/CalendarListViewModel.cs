@@ -1259,19 +1259,23 @@ namespace Weldefen.Coolendar2.ViewModels
                                 if (result.IsSuccess)
                                 {
                                     // The list is rebuilt from scratch from the reload result, and
-                                    // Standings is replaced to match.
-                                    ContentViewState = result.Result.Calendars.Count > 0 ? ContentViewState.Normal : ContentViewState.Empty;
-                                    CalendarViewModels.Clear();
-                                    foreach (var p in result.Result.Calendars)
+                                    // Standings is replaced to match. The callback runs on a worker
+                                    // thread, so the rebuild is marshalled back to the dispatcher.
+                                    BeginInvoke(new Action(() =>
                                     {
-                                        CalendarViewModels.Add(CreateCalendarViewModel(
-                                            Dispatcher,
-                                            result.Result.Standings,
-                                            result.Result.FileLinks,
-                                            p,
-                                            result.Result.CalendarUserSettings.FirstOrDefault(q => q.CalendarKey == p.Key)));
-                                    }
-                                    Standings = result.Result.Standings;
+                                        ContentViewState = result.Result.Calendars.Count > 0 ? ContentViewState.Normal : ContentViewState.Empty;
+                                        CalendarViewModels.Clear();
+                                        foreach (var p in result.Result.Calendars)
+                                        {
+                                            CalendarViewModels.Add(CreateCalendarViewModel(
+                                                Dispatcher,
+                                                result.Result.Standings,
+                                                result.Result.FileLinks,
+                                                p,
+                                                result.Result.CalendarUserSettings.FirstOrDefault(q => q.CalendarKey == p.Key)));
+                                        }
+                                        Standings = result.Result.Standings;
+                                    }), DispatcherPriority.Loaded);
                                 }
                             },
                             true);
